@@ -1,0 +1,9 @@
+namespace BridgeApp.BLE.IR
+{
+    public enum Mode
+    {            
+        User,
+        Advanced,
+        Service
+    }
+}

@@ -1,0 +1,7 @@
+namespace BridgeApp.Firmware
+{
+    public interface FirmwareObserver
+    {
+        void UpdateStatus(string stage, int progress);
+    }
+}

@@ -1,0 +1,11 @@
+using BridgeApp.Model;
+
+namespace BridgeApp.Service
+{
+    public interface BLEServiceCallback
+    {
+        void OnDiscovered(Bridge bridge);
+        void OnConnected(Bridge bridge);
+        void OnDisconnected();
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Threading.Tasks;
+
+namespace BridgeApp.Service
+{
+    public interface IConnectivityService
+    {
+        Task<Boolean> InternetAvailable();
+    }
+}

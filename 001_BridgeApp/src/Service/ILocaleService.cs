@@ -1,0 +1,8 @@
+using System;
+
+namespace BridgeApp.Service {
+    public interface ILocaleService
+    {
+        String GetSystemLocale();
+    }
+}

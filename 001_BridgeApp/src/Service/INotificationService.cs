@@ -1,0 +1,9 @@
+namespace BridgeApp.Service
+{
+    public interface INotificationService
+    {
+        bool LongAlert(string msg);
+
+        bool ShortAlert(string msg);
+    }
+}

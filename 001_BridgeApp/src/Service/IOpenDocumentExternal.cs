@@ -1,0 +1,7 @@
+namespace BridgeApp.Service
+{
+    public interface IOpenDocumentExternal
+    {
+        void OpenPdfFileByName(string filename);
+    }
+}

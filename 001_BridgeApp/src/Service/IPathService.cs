@@ -1,0 +1,9 @@
+using System;
+
+namespace BridgeApp.Service
+{
+    public interface IPathService
+    {
+        string GetStoragePath(String file);
+    }
+}

@@ -1,0 +1,36 @@
+using BridgeApp.Model;
+using System;
+
+
+namespace BridgeApp.Utils
+{
+    class StringHelper
+    {
+        static char[] illegalCharList = { '<', '>', ':', '/', '\\','|','?', '*', '\'', '[', ']', '+', '"' };
+
+        public static string LegalFileName(string filename)
+        {
+            string legalFilename = "";
+            bool LegalChar = false;
+
+            for(int i = 0; i < filename.Length;i++)
+            {
+                LegalChar = false;
+                for(int j = 0; j < illegalCharList.Length;j++)
+                {
+                    if(filename[i] == illegalCharList[j])
+                    {
+                        LegalChar = true;
+                        break;
+                    }
+                }
+
+                legalFilename += LegalChar ? ' ' : filename[i];
+                
+            }
+
+            //Remove leading and trailing whitespace for file name
+            return legalFilename.Trim();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using BridgeApp.BLE.IR.ControlElements;
+
+
+namespace BridgeApp.View.ControlElements
+{
+    interface IControlElementCallback
+    {
+        void SelectionMade(IInputType input);
+        void StoreInput(IInputType input);
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using Android.App;
+using Android.Content;
+using Android.Net;
+using Android.OS;
+using Android.Support.V4.Content;
+using BridgeApp.Service;
+
+namespace BridgeApp.Droid.Service {
+	class OpenDocumentExternal : IOpenDocumentExternal {
+		private string documents = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
+		const string exports = "/OBDAVO-Control_Exports/";
+		public void OpenPdfFileByName(string filename) {
+			try {
+				var documentUri = new Java.IO.File(documents + exports + filename);
+
+				var mimeType = "application/pdf";
+				Android.Net.Uri fileProvider;
+				var intent = new Intent(Intent.ActionView);
+				intent.SetFlags(ActivityFlags.NewDocument | ActivityFlags.NewTask);
+				if ((int)Build.VERSION.SdkInt < 24) {
+					fileProvider = Android.Net.Uri.FromFile(documentUri);
+				} else {
+					fileProvider = FileProvider.GetUriForFile(
+						Android.App.Application.Context, Android.App.Application.Context.PackageName + ".fileprovider", documentUri);
+					intent.AddFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.GrantWriteUriPermission);
+				}
+				intent.SetDataAndType(fileProvider, mimeType);
+
+				Android.App.Application.Context.StartActivity(intent);
+			} catch (Exception e) {
+				Console.WriteLine(e.Message);
+				throw e;
+			}
+		}
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+using System.IO;
+using BridgeApp.Service;
+
+namespace BridgeApp.Droid.Service {
+	public class PathService : IPathService {
+    	public string GetStoragePath(string file) {
+			return Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), file);
+		}
+	}
+}
