@@ -10,7 +10,6 @@ using BridgeApp.Resources.Values;
 using BridgeApp.Service;
 using Xamarin.Forms;
 using Plugin.Permissions.Abstractions;
-using BridgeApp.Screens.Popups;
 using Rg.Plugins.Popup.Services;
 using Plugin.Permissions;
 using Device = BridgeApp.Model.Device;

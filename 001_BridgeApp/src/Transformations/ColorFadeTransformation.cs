@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using BridgeApp.Pages.Image;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 namespace BridgeApp.Transformations

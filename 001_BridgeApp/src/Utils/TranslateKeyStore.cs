@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BridgeApp.Resources.Values.Controls;
 using BridgeApp.Resources.Values.Remotes;
 namespace BridgeApp.Utils
 {

@@ -6,6 +6,8 @@ using System.Text;
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Pages;
 using BridgeApp.Resources.Values;
+using Remotes = BridgeApp.Resources.Values.Remotes;
+using Locations = BridgeApp.Resources.Values.Locations;
 using BridgeApp.BLE.IR.ControlElements;
 using BridgeApp.Utils;
 

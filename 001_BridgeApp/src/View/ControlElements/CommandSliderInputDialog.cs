@@ -106,7 +106,7 @@ namespace BridgeApp.View.ControlElements
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.End,
                 BackgroundColor = ResourceProvider.GetInstance().GetColor(Colors.AlmostWhite),
-                Text = Resources.Values.Strings.OK,
+                Text = BridgeApp.Resources.Values.Strings.OK,
                 TextColor = ResourceProvider.GetInstance().GetColor(Colors.OBDAVORed),
                 WidthRequest = 50
             };
@@ -117,7 +117,7 @@ namespace BridgeApp.View.ControlElements
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.End,
                 BackgroundColor = ResourceProvider.GetInstance().GetColor(Colors.AlmostWhite),
-                Text = Resources.Values.Strings.Cancel,
+                Text = BridgeApp.Resources.Values.Strings.Cancel,
                 TextColor = ResourceProvider.GetInstance().GetColor(Colors.IconGray)
             };
             cancelBtn.Clicked += (s, e) => PopupNavigation.Instance.PopAsync(true);

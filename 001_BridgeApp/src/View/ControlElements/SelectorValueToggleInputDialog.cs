@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Pages;
 using BridgeApp.BLE.IR.ControlElements;
-using BridgeApp.BLE.IR.DataModel;
 using FFImageLoading.Svg.Forms;
 using BridgeApp.Resources.Values.Remotes;
 using BridgeApp.Resources.Values;

@@ -4,7 +4,6 @@ using BridgeApp.Resources.Values;
 using BridgeApp.Service;
 using BridgeApp.View.Controls;
 using BridgeApp.View.Pages;
-using BridgeApp.Transformations.Base;
 using FFImageLoading.Svg.Forms;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

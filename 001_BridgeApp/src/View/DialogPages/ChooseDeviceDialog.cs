@@ -1,8 +1,7 @@
 using BridgeApp.Model;
-using BridgeApp.Model.Bundle;
+using static BridgeApp.Model.Bundle;
 using BridgeApp.Resources.Values;
 using BridgeApp.Service;
-using BridgeApp.Service.Http;
 using BridgeApp.Utils;
 using BridgeApp.View.Pages;
 using FFImageLoading.Svg.Forms;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using BridgeApp.BLE;
-using BridgeApp.BLE.BLECommand;
 using BridgeApp.Model;
 using BridgeApp.Resources.Values;
 using BridgeApp.Service;
@@ -19,7 +18,7 @@ namespace BridgeApp.View.Pages
 		protected BLEManager _bleManager = BLEManager.GetInstance();
         protected IPageNavigation _navigationListener;
         protected Bundle _bundle = null;
-        protected Bundle.Callback<Model.Device> nd = null;
+        protected Bundle.Callback<Model.Device> callback = null;
 
 		protected bool _showActionBar { get; set; } = true;
         protected ActionBar _actionBar { get; private set; }

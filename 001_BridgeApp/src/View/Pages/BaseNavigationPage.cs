@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using BridgeApp.Extensions;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;

@@ -5,7 +5,7 @@ using BridgeApp.BLE;
 using BridgeApp.Firmware;
 using BridgeApp.Resources.Values;
 using BridgeApp.View.Controls;
-using BridgeApp.View.Controls.ColorPicker;
+using static BridgeApp.View.Controls.ColorPicker;
 using BridgeApp.View.DialogPages;
 using FFImageLoading.Svg.Forms;
 using Xamarin.Forms;

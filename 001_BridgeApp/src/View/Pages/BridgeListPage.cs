@@ -34,8 +34,8 @@ namespace BridgeApp.View.Pages
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 HasShadow = false,
                 Padding = Padding = 0,
-                BackgroundColor = _resProvider.GetColor(Resources.Values.Colors.SolidWhite),
-                OutlineColor = _resProvider.GetColor(Resources.Values.Colors.FrameShadow),
+                BackgroundColor = _resProvider.GetColor(BridgeApp.Resources.Values.Colors.SolidWhite),
+                OutlineColor = _resProvider.GetColor(BridgeApp.Resources.Values.Colors.FrameShadow),
                 CornerRadius = 0,
                 Margin = ResourceProvider.iOS ? new Thickness(0) : new Thickness(16d, 48d, 16d, 0d),
                 InputTransparent = ResourceProvider.Android,
@@ -172,7 +172,7 @@ namespace BridgeApp.View.Pages
             _emptyView = new Label
             {
                 Text = string.Format(Strings.EmptyText, Strings.Bridges),
-                TextColor = _resProvider.GetColor(Resources.Values.Colors.PrimaryTextColor),
+                TextColor = _resProvider.GetColor(BridgeApp.Resources.Values.Colors.PrimaryTextColor),
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 Margin = new Thickness(0d, 8d)
             };

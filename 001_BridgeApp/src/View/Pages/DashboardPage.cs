@@ -1,8 +1,4 @@
-using BridgeApp.Extensions;
 using BridgeApp.View.Controls;
-using BridgeApp.View.Pages.Bridges;
-using BridgeApp.View.Pages.Devices;
-using BridgeApp.View.Pages.Projects;
 using Plugin.Permissions;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -27,7 +23,7 @@ namespace BridgeApp.View.Pages
         private long STARTTIME;
         private BottomBarItem _bridgeItem;
 
-        public DashboardPage() : base(showBackButton: false)
+        public DashboardPage() : base(selfManaged: false)
         {
             _actionBar.HasBackButton = false;
             STARTTIME = System.DateTime.Now.Ticks;
@@ -112,16 +108,16 @@ namespace BridgeApp.View.Pages
 
 
             agbItem.SetOnTapListener(new OnTapListener(() => {
-                _navigationListener.ChangePage(BaseContentPage.GetInstance(typeof(WebContentPage), Strings.AGB, "https://www.manufacturer.example/legalnavigation/agb/"), true);
+                _navigationListener.ChangePage(BaseContentPage.GetInstance(typeof(WebContentPage), new object[] { Strings.AGB, "https://www.manufacturer.example/legalnavigation/agb/" }), true);
             }));
             contactItem.SetOnTapListener(new OnTapListener(() => {
-                _navigationListener.ChangePage(BaseContentPage.GetInstance(typeof(WebContentPage), Strings.ContactForm ,"https://www.manufacturer.example/kontakt/"), true);
+                _navigationListener.ChangePage(BaseContentPage.GetInstance(typeof(WebContentPage), new object[] { Strings.ContactForm, "https://www.manufacturer.example/kontakt/" }), true);
             }));
             regulationsItem.SetOnTapListener(new OnTapListener(() => {
-                _navigationListener.ChangePage(BaseContentPage.GetInstance(typeof(WebContentPage), Strings.Regulations, "https://www.manufacturer.example/legalnavigation/datenschutzbestimmungen/"), true);
+                _navigationListener.ChangePage(BaseContentPage.GetInstance(typeof(WebContentPage), new object[] { Strings.Regulations, "https://www.manufacturer.example/legalnavigation/datenschutzbestimmungen/" }), true);
             }));
             disclaimerItem.SetOnTapListener(new OnTapListener(() => {
-                _navigationListener.ChangePage(BaseContentPage.GetInstance(typeof(WebContentPage), Strings.Disclaimer, "https://www.manufacturer.example/legalnavigation/impressum/"), true);
+                _navigationListener.ChangePage(BaseContentPage.GetInstance(typeof(WebContentPage), new object[] { Strings.Disclaimer, "https://www.manufacturer.example/legalnavigation/impressum/" }), true);
             }));
 
             optionsItem.SetOnTapListener(new OnTapListener(() => {

@@ -5,6 +5,7 @@ using BridgeApp.BLE;
 using BridgeApp.BLE.IR;
 using BridgeApp.BLE.IR.ControlElements;
 using BridgeApp.Model;
+using Device = BridgeApp.Model.Device;
 using BridgeApp.Resources.Values;
 using BridgeApp.Utils;
 using BridgeApp.View.ControlElements;

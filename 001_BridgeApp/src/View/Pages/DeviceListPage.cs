@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using BridgeApp.Database;
 using BridgeApp.Model;
-using BridgeApp.Model.Bundle;
-using BridgeApp.Model.CallbackInterfaces;
+using static BridgeApp.Model.Bundle;
 using BridgeApp.Model.RelationModel;
 using BridgeApp.PIMService;
 using BridgeApp.Resources.Values;
@@ -37,7 +36,7 @@ namespace BridgeApp.View.Pages
             if (_bundle != null)
             {
                 _fromProject = _bundle.Get<bool>(FROM_PROJECT);
-                callback = _bundle.Get<Callback<Device>>(BridgeApp.Model.Bundle.Callback<Device>.CALLBACK_KEY);
+                callback = _bundle.Get<Callback<Device>>(BridgeApp.Model.Bundle.CALLBACK_KEY);
             }
             else
             {

@@ -7,7 +7,6 @@ using BridgeApp.Model;
 using BridgeApp.Service;
 using BridgeApp.PIMService;
 using BridgeApp.View.Controls;
-using BridgeApp.Persistance.Database;
 using BridgeApp.View.Pages;
 
 namespace BridgeApp.View.Pages

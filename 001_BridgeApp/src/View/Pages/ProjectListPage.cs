@@ -81,7 +81,7 @@ namespace BridgeApp.View.Pages
                 }
             };
 
-            Content = WrapInViewContainer(frame, enableStructureContainer: true);
+            Content = WrapInViewContainer(frame, scroll: true);
         }
 
         protected override string GetTitle()
@@ -103,7 +103,7 @@ namespace BridgeApp.View.Pages
 
         private void OnFilter(object sender, TextChangedEventArgs e)
         {
-            Device.BeginInvokeOnMainThread(async () =>
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
                 _projectsList.BeginRefresh();
                 if (e.NewTextValue.Length < 2) // If only one letter has been typed, show all

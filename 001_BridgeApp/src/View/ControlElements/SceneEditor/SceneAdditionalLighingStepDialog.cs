@@ -13,7 +13,6 @@ using BridgeApp.BLE.IR.ControlElements.SceneEditor;
 using Xamarin.Forms;
 using BridgeApp.Utils;
 using BridgeApp.Resources.Values.Remotes;
-using BridgeApp.BLE.IR.ControlElements.Laser.VolumeScales;
 
 namespace BridgeApp.View.ControlElements.SceneEditor
 {

@@ -11,11 +11,8 @@ using Rg.Plugins.Popup.Services;
 using System;
 using BridgeApp.BLE.IR.ControlElements;
 using BridgeApp.BLE.IR.ControlElements.SceneEditor;
-using BridgeApp.BLE.IR.ControlElements.ValueConverter;
-using BridgeApp.Controls;
 using BridgeApp.Model;
 using BridgeApp.Model.RelationModel;
-using BridgeApp.Model.ViewModel;
 using BridgeApp.Resources.Values;
 using BridgeApp.Resources.Values.Remotes;
 using Rg.Plugins.Popup.Pages;
@@ -32,7 +29,7 @@ namespace BridgeApp.View.ControlElements.SceneEditor
     /// </summary>
     class SceneEditorDialog : PopupPage
     {
-        private String _title = Resources.Values.Remotes.RemoteStrings.SCENE_EDITOR;
+        private String _title = BridgeApp.Resources.Values.Remotes.RemoteStrings.SCENE_EDITOR;
         /// <summary>
         /// Only the initial label text; UpdateContent overwrites it before the label is made
         /// visible on step 2 or later.
@@ -42,7 +39,7 @@ namespace BridgeApp.View.ControlElements.SceneEditor
         /// Caption template; UpdateContent replaces {x} with the step number, {y} with 5 and {z}
         /// with the step name, so these placeholders must stay in the string.
         /// </summary>
-        private String _step = Resources.Values.Remotes.RemoteStrings.SCENE_EDITOR_STEP + " {x}/{y} - {z}";
+        private String _step = BridgeApp.Resources.Values.Remotes.RemoteStrings.SCENE_EDITOR_STEP + " {x}/{y} - {z}";
         private String _stepName = "Unknown";
         /// <summary>
         /// Current step, kept between 1 and 5 by CancelClicked and ApproveStep; both UpdateContent
