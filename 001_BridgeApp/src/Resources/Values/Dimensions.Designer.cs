@@ -12,7 +12,7 @@ namespace BridgeApp.Resources.Values {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    public class Dimensions {
+    public partial class Dimensions {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
