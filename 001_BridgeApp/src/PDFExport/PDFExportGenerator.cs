@@ -13,12 +13,10 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using BridgeApp.BLE.IR.ControlElements;
-using Syncfusion.Pdf.Parsing;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
 using System.IO;
 using Syncfusion.Drawing;
-using BridgeApp.DataModel;
 using BridgeApp.Model;
 using BridgeApp.Model.RelationModel;
 using System.Reflection;
@@ -390,7 +388,13 @@ namespace BridgeApp.PDFExport
                         else
                         {
                             // Later devices are drawn at the cursor left by the previous device's
-                            // inputs plus 30.
+                            // inputs plus 30, or at the top of a new page if the block would not fit.
+                            if (position.Y + deviceTemplate.Height > graphics.ClientSize.Height)
+                            {
+                                page = document.Pages.Add();
+                                graphics = page.Graphics;
+                                position = new PointF(20, 0);
+                            }
                             graphics.DrawPdfTemplate(deviceTemplate, position);
                         }
                         first = false;
@@ -461,9 +465,9 @@ namespace BridgeApp.PDFExport
                             // Scene editor inputs give one template per scene, and each scene gets
                             // its own page check. Every other input gives one template, which may
                             // be null.
-                            if (device.GetControlElement(storedInput).GetType() == typeof(SceneEditorInput))
+                            if (DeviceHelper.GetControlElement(device, storedInput).GetType() == typeof(SceneEditorInput))
                             {
-                                var sceneInput = (SceneEditorInput)device.GetControlElement(storedInput);
+                                var sceneInput = (SceneEditorInput)DeviceHelper.GetControlElement(device, storedInput);
                                 var name = Resources.Values.Remotes.RemoteStrings.ResourceManager.GetString(sceneInput.commandName);
                                 tempList.AddRange(getSceneEditorTemplate(name ?? "", sceneInput));
                             }
@@ -475,7 +479,7 @@ namespace BridgeApp.PDFExport
                                 // is left out like any other null template.
                                 try
                                 {
-                                    temp = _inputSwitch.Switch(device.GetControlElement(storedInput));
+                                    temp = _inputSwitch.Switch(DeviceHelper.GetControlElement(device, storedInput));
                                 }
                                 catch (Exception e)
                                 {
