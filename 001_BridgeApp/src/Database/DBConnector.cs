@@ -1,7 +1,7 @@
 /*
  * Gives each model type its own SQLite database file, reached through one shared async connection
  * per type. GetInstance creates the connector on first use, and closes and replaces an existing
- * instance whose _type differs. The constructor opens the file and starts table creation.
+ * instance whose _type differs. The constructor opens the file and creates the table.
  */
 using BridgeApp.Model;
 using BridgeApp.Service;
@@ -42,14 +42,12 @@ namespace BridgeApp.Database
             string databasePath = _pathService.GetStoragePath(typeof(T).FullName + "_DBImpl.db3");
             Connection = new SQLiteAsyncConnection (databasePath);
 
-            // CreateDatabase is async void, so the constructor returns without waiting for the
-            // table, and errors raised there never reach the caller.
             CreateDatabase();
         }
 
-        async void CreateDatabase() {
+        void CreateDatabase() {
             // Create the tables if they don't exist
-            await Connection.CreateTableAsync (typeof(T), CreateFlags.AutoIncPK);
+            Connection.CreateTableAsync (typeof(T), CreateFlags.AutoIncPK).Wait();
         }
 
         async void CloseDatabase()

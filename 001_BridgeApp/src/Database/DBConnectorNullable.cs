@@ -42,17 +42,15 @@ namespace BridgeApp.Database
             string databasePath = _pathService.GetStoragePath(typeof(T).FullName + "_DBImpl.db3");
             Connection = new SQLiteAsyncConnection(databasePath);
 
-            // This starts table creation without awaiting it, so the connection can be handed out
-            // before the table exists.
             CreateDatabase();
         }
 
 
 
-        async void CreateDatabase()
+        void CreateDatabase()
         {
             // Create the tables if they don't exist
-            await Connection.CreateTableAsync(typeof(T), CreateFlags.AutoIncPK);
+            Connection.CreateTableAsync(typeof(T), CreateFlags.AutoIncPK).Wait();
         }
 
         /// <summary>

@@ -1,13 +1,10 @@
 using BridgeApp.Database;
 using BridgeApp.Model;
-using BridgeApp.Bootstrap;
 using System.Linq;
-using static BridgeApp.Bootstrap.ProjectStructureFloors;
 using BridgeApp.Resources;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using BridgeApp.Resources.Values.Controls;
 using BridgeApp.Resources.Values.Remotes;
 using BridgeApp.Model.RelationModel;
 
