@@ -17,6 +17,7 @@ using BridgeApp.View.DialogPages;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace BridgeApp.BLE
 {

@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using ScnViewGestures.Plugin.Forms;
 using FFImageLoading.Forms;
 using SkiaSharp;
+using DragEventArgs = ScnViewGestures.Plugin.Forms.DragEventArgs;
 
 namespace BridgeApp.View.Controls
 {

@@ -101,6 +101,7 @@ namespace BridgeApp.BLE.IR.ControlElements
             step2.StoreScene(((SceneStepSelectionInput)step1)._selectedScene);
             step3.StoreScene(((SceneStepSelectionInput)step1)._selectedScene);
             step4.StoreScene(((SceneStepSelectionInput)step1)._selectedScene);
+            step5.StoreScene(((SceneStepSelectionInput)step1)._selectedScene);
         }
 
         public Selector Selector()

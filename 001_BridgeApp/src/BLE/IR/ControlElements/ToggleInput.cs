@@ -104,9 +104,9 @@ namespace BridgeApp.BLE.IR.ControlElements
                     select = _selectors.CommandDescriptors[option.Key];
 
                 if (option.Value)
-                    ret.Add(new Tuple<CommandDescriptor, CommandDescriptor>(select, _commandDescriptors[option.Key][1]));
-                else
                     ret.Add(new Tuple<CommandDescriptor, CommandDescriptor>(select, _commandDescriptors[option.Key][0]));
+                else
+                    ret.Add(new Tuple<CommandDescriptor, CommandDescriptor>(select, _commandDescriptors[option.Key][1]));
             }
 
             return ret;

@@ -114,7 +114,7 @@ namespace BridgeApp.BLE.IR.ControlElements
         public Mode Mode { get { return _mode; } }
 
         public bool NewGroup { get; set; }
-        public bool Save { get; set; }
+        public bool Save { get; set; } = true;
         public bool HasControlChannels { get ; set ; }
         public bool NotDuringProgramming { get; set; }
 
@@ -126,7 +126,7 @@ namespace BridgeApp.BLE.IR.ControlElements
                 index = _selectors.GetActiveCommandDescriptorIndex();
             }
             var i = 0;
-            if(_selectors != null && _actives.ContainsKey(index))
+            if(_actives.ContainsKey(index))
             {
                 i = _actives[index];
             }
@@ -142,7 +142,7 @@ namespace BridgeApp.BLE.IR.ControlElements
             foreach (var option in _actives)
             {
                 _commandDescriptors[option.Key].Item1.range.def = option.Value;
-                ret.Add(new Tuple<CommandDescriptor, CommandDescriptor>( _selectors.CommandDescriptors[option.Key], _commandDescriptors[option.Key].Item1));
+                ret.Add(new Tuple<CommandDescriptor, CommandDescriptor>( _selectors?.CommandDescriptors[option.Key], _commandDescriptors[option.Key].Item1));
             }
 
             return ret;

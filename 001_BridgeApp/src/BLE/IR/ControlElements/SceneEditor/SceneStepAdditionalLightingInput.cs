@@ -37,7 +37,7 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
         public int ControllableMode
         {
             get {
-                return 2;
+                return 1;
             }
         }
 
@@ -143,7 +143,7 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
             for (var i = 0; i < 4; i++)
             {
                 string summaryString = "";
-                if (_lightPowerValues.ContainsKey(i) && _modeValues[i] == ControllableMode)
+                if (_lightPowerValues.ContainsKey(i) && availableModes[_modeValues[i]].Value == ControllableMode)
                 {
                     summaryString += _lightPowerValues[i] + "%, ";
                 }
@@ -170,7 +170,7 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
                 for (var i = 0; i < 4; i++)
                 {
                     string summaryString = "";
-                    if (_lightPowerSceneValues[scene].ContainsKey(i) && _modeSceneValues[scene][i] == ControllableMode)
+                    if (_lightPowerSceneValues[scene].ContainsKey(i) && availableModes[_modeSceneValues[scene][i]].Value == ControllableMode)
                     {
                         summaryString += _lightPowerSceneValues[scene][i] + "%, ";
                     }

@@ -46,6 +46,7 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
 
         public void StoreScene(int scene)
         {
+            _selectedScene = scene;
         }
     }
 }
