@@ -1,10 +1,25 @@
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
 
 namespace BridgeApp.Utils
 {
     public static partial class BelriRelLocationHelper
     {
-        public static Dictionary<string, Dictionary<string, Dictionary<string, Dictionary<string, int>>>> locationMapping;
+        /// <summary>
+        /// Continent, country and city keys of Locations, then VALUE_OFFICE / VALUE_CIRCADIAN, to the
+        /// daylight curve number, read once from the embedded BelriRelLocations.json. The office curve
+        /// is the city's 10° latitude band, 1 + (latitude + 60) / 10; the circadian curve is that | 16.
+        /// </summary>
+        public static Dictionary<string, Dictionary<string, Dictionary<string, Dictionary<string, int>>>> locationMapping = LoadLocationMapping();
+
+        private static Dictionary<string, Dictionary<string, Dictionary<string, Dictionary<string, int>>>> LoadLocationMapping()
+        {
+            using (var reader = new StreamReader(typeof(BelriRelLocationHelper).Assembly.GetManifestResourceStream("BridgeApp.Utils.BelriRelLocations.json")))
+            {
+                return JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, Dictionary<string, Dictionary<string, int>>>>>(reader.ReadToEnd());
+            }
+        }
 
         public static List<string> getContinents()
         {

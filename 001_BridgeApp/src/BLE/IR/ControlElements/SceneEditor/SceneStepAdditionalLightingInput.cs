@@ -193,7 +193,7 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
         {
             if (_lightPower.ContainsKey(_activeChannel))
             {
-                await CommandManager.Instance.SendValueCommand(_remote, _lightPower[availableChannels[_activeChannel].Value], _lightPowerValues[_activeChannel]);
+                await CommandManager.Instance.SendValueCommand(_remote, _lightPower[_activeChannel], _lightPowerValues[_activeChannel]);
                 await Task.Delay(_remote.DelayCommandFinishShort);
             }
         }
