@@ -1,10 +1,8 @@
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Media;
 using Android.OS;
 using Android.Runtime;
-using Android.Support.V4.App;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Forms.Platform.Android;

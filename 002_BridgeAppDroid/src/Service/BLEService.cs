@@ -15,6 +15,8 @@ using nexus.protocols.ble.gatt;
 using nexus.protocols.ble.scan;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(BridgeApp.Droid.Service.BLEService))]
+
 namespace BridgeApp.Droid.Service
 {
 	public class BLEService : IBLEService, IObserver<ConnectionState>

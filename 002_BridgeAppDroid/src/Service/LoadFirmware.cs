@@ -3,6 +3,8 @@ using Android.App;
 using Android.Net;
 using BridgeApp.Service;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BridgeApp.Droid.Service.LoadFirmware))]
+
 namespace BridgeApp.Droid.Service
 {
 	class LoadFirmware : ILoadFirmware

@@ -2,6 +2,8 @@ using Android.Widget;
 using BridgeApp.Service;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(BridgeApp.Droid.Service.NotificationService))]
+
 namespace BridgeApp.Droid.Service
 {
 	class NotificationService : INotificationService

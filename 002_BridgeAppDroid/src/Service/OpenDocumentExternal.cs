@@ -7,6 +7,8 @@ using Android.OS;
 using Android.Support.V4.Content;
 using BridgeApp.Service;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BridgeApp.Droid.Service.OpenDocumentExternal))]
+
 namespace BridgeApp.Droid.Service {
 	class OpenDocumentExternal : IOpenDocumentExternal {
 		private string documents = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;

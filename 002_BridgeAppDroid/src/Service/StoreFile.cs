@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using BridgeApp.Service;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BridgeApp.Droid.Service.StoreFile))]
+
 namespace BridgeApp.Droid.Service {
 	class StoreFile : IStoreFile {
 		private string documents = Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
