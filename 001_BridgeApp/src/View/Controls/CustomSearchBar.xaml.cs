@@ -37,7 +37,7 @@ namespace BridgeApp.View.Controls
         private void SearchPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName.Equals(Entry.TextProperty.PropertyName))
-                OnFilter?.BeginInvoke(sender, new TextChangedEventArgs(string.Empty, SearchInput.Text), null, null);
+                OnFilter?.Invoke(sender, new TextChangedEventArgs(string.Empty, SearchInput.Text));
         }
 
         public bool IsActive
@@ -46,7 +46,7 @@ namespace BridgeApp.View.Controls
             private set { }
         }
 
-        private void SearchChanged(object sender, TextChangedEventArgs e) => OnFilter?.BeginInvoke(sender, e, null, null);
+        private void SearchChanged(object sender, TextChangedEventArgs e) => OnFilter?.Invoke(sender, e);
 
         public void ToggleSearchBar()
         {
@@ -72,7 +72,7 @@ namespace BridgeApp.View.Controls
                 {
                     double req = width * p;
                     SearchInput.WidthRequest = req;
-                }, 0, 120, Easing.SinIn);
+                }, 16, 120, Easing.SinIn);
 
                 SearchInput.Focus();
             }
