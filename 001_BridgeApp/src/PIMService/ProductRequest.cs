@@ -161,7 +161,6 @@ namespace BridgeApp.PIMService
             {
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await PopupNavigation.Instance.PopAsync(); // hide progress            
                     INotificationService notificationService = DependencyService.Get<INotificationService>();
                     if (resultObj["error"].Value<string>() != null)
                     {

@@ -24,6 +24,7 @@ namespace BridgeApp.View.Pages
 			{ 
 				_instance = new BarcodeScanPage(callback);
 			}
+			_instance._callback = callback;
             return _instance;
 		}
 
