@@ -1,8 +1,8 @@
 // Stand-in for nexus.protocols.ble (ble.net) on Android: the adapter and the types BLEService
-// uses. The adapter sees the devices in BluetoothLowEnergyAdapter.Adapter.InRange (none until a
-// simulated device is added there): scanning reports their advertisements, connecting asks the
-// device for its GATT server. Scan results come on the phone's main thread, as Android's do;
-// connection progress goes through Progress<T>, as in ble.net.
+// uses. The adapter sees the devices in BluetoothLowEnergyAdapter.Adapter.InRange (the simulated
+// bridge): scanning reports their advertisements, connecting asks the device for its GATT server.
+// Scan results come on the phone's main thread, as Android's do; connection progress goes through
+// Progress<T>, as in ble.net.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -124,8 +124,8 @@ namespace nexus.protocols.ble
 
 	public static class BluetoothLowEnergyAdapter
 	{
-		/// <summary>The phone's one adapter.</summary>
-		public static PhoneBleAdapter Adapter { get; } = new PhoneBleAdapter();
+		/// <summary>The phone's one adapter, the simulated bridge in range.</summary>
+		public static PhoneBleAdapter Adapter { get; } = new PhoneBleAdapter { InRange = { new SimulatedBridge() } };
 
 		/// <summary>ble.net keeps the activity to ask the user to switch Bluetooth on; it is on.</summary>
 		public static void Init(Android.App.Activity activity)

@@ -95,6 +95,7 @@ namespace Phone
 			Directory.CreateDirectory(storage);
 			System.Environment.SetEnvironmentVariable("HOME", files);
 			System.Environment.SetEnvironmentVariable("EXTERNAL_STORAGE", storage);
+			Plugin.DownloadManager.CrossDownloadManager.DestinationFolder = Path.Combine(storage, "Download");
 			System.Environment.SetEnvironmentVariable("BRIDGEAPP_PING_ADDRESS", "127.0.0.1");
 
 			// The catalogue and firmware stand-ins on free loopback ports, unless a setting points elsewhere.
@@ -105,6 +106,7 @@ namespace Phone
 				System.Environment.GetEnvironmentVariable("BRIDGEAPP_FIRMWARE_URL") ?? Servers.FirmwareServer.Start();
 
 			Android.Widget.Toast.Shown += text => screen.AddLine("toast: " + text);
+			nexus.protocols.ble.SimulatedBridge.Printed += screen.AddLine;
 			Android.Content.Context.ActivityStarted += intent =>
 				screen.AddLine("opened: " + intent.Data + (intent.Type != null ? " (" + intent.Type + ")" : ""));
 			Xamarin.Essentials.Share.Requested += request => screen.AddLine("shared: " + request.File.FullPath);
@@ -411,6 +413,9 @@ namespace Phone
 			});
 		}
 
+		private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Cell, object> Appeared =
+			new System.Runtime.CompilerServices.ConditionalWeakTable<Cell, object>();
+
 		private static void VisitRows(ListView list, List<ScreenItem> items)
 		{
 			var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
@@ -418,6 +423,12 @@ namespace Phone
 			{
 				var index = i;
 				var cell = rows[i];
+				// The list's renderer reports each row it shows for the first time.
+				if (!Appeared.TryGetValue(cell, out _))
+				{
+					Appeared.Add(cell, null);
+					Looper.MainLooper.Post(() => ((IListViewController)list).SendCellAppearing(cell));
+				}
 				var row = new ScreenItem { TapAction = Enabled(list, () => list.NotifyRowTapped(index, cell)) };
 				var before = items.Count;
 				if (cell is TextCell textCell)

@@ -239,15 +239,7 @@ namespace BridgeApp.Droid.Service
 
 		public async void HandleByAddress(ConnectionProgress c)
 		{
-			if (c == ConnectionProgress.Connected)
-			{
-				Model.Bridge bridge = new Model.Bridge();
-				bridge.mac = ToMac(connection.GattServer.Address);
-				bridge.name = connection.GattServer.Advertisement.DeviceName;
-				bridge.guid = connection.GattServer.DeviceId.ToString();
-				_callback.OnConnected(bridge);
-			}
-			else if (c == ConnectionProgress.NotConnected)
+			if (c == ConnectionProgress.NotConnected)
 			{
 				_callback.OnDisconnected();
 			}
@@ -356,7 +348,6 @@ namespace BridgeApp.Droid.Service
 		{
 			await connection.GattServer.Disconnect();
 			var c = adapter.CurrentState;
-			_callback.OnDisconnected();
 		}
 
 		public bool BLEnabled()

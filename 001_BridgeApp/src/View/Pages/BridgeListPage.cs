@@ -190,7 +190,8 @@ namespace BridgeApp.View.Pages
         public override void DeviceConnected(Bridge bridge)
         {
             base.DeviceConnected(bridge);
-            OnNavigateBack(false);
+            if (Parent != null)
+                OnNavigateBack(false);
 
             _bridgeList.EndRefresh();
         }
