@@ -19,17 +19,14 @@ namespace BridgeApp.Tests
 		private static Device Stored(string name) =>
 			DBConnector<Device>.GetInstance().Connection.Table<Device>().Where(d => d.name == name).FirstOrDefaultAsync().Result;
 
-		/// <summary>Takes the product out of the catalogue if an earlier test stored it.</summary>
-		private static void Forget(string name)
-		{
-			var old = Stored(name);
-			if (old != null)
-				DBConnector<Device>.GetInstance().Connection.DeleteAsync(old).Wait();
-		}
+		/// <summary>Takes the product out of the catalogue wherever an earlier test stored it.</summary>
+		private static void Forget(string name) =>
+			DBConnector<Device>.GetInstance().Connection.Table<Device>().DeleteAsync(d => d.name == name).Wait();
 
 		/// <summary>Scans the code on the products page (stored now, or "already exists").</summary>
 		private static void Scan(Screen screen, string gtin, string name)
 		{
+			Forget(name);
 			OpenAdd(screen);
 			screen.Tap(Strings.ScanQR);
 			Assert.IsType<BridgeApp.View.Pages.BarcodeScanPage>(screen.Page);

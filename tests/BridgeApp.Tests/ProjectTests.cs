@@ -213,6 +213,11 @@ namespace BridgeApp.Tests
 			screen.Tap(Strings.ProjectInfoTitle);
 			WaitForPage<ProjectInfoPage>(screen);
 			var items = screen.Render().Select(i => i.Text).ToList();
+			for (var i = 0; i < 50 && items[items.IndexOf(Strings.DeviceCount) + 1] == "0"; i++) // the counts load after the page shows
+			{
+				screen.Settle();
+				items = screen.Render().Select(t => t.Text).ToList();
+			}
 			Assert.Equal("2", items[items.IndexOf(Strings.FloorCount) + 1]);
 			Assert.Equal("1", items[items.IndexOf(Strings.RoomCount) + 1]);
 			Assert.Equal("1", items[items.IndexOf(Strings.DeviceCount) + 1]);

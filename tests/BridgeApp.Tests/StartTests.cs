@@ -11,7 +11,7 @@ namespace BridgeApp.Tests
 			var text = screen.Text();
 			Assert.Contains(BridgeApp.Resources.Values.Strings.DashboardPanelProjectRed.ToUpper(), text);
 			Assert.Contains(BridgeApp.Resources.Values.Strings.DashboardPanelProductRed.ToUpper(), text);
-			Assert.Contains(BridgeApp.Resources.Values.Strings.NoConnection, text);
+			Assert.Contains(BridgeApp.BLE.BLEManager.GetInstance().bridge?.name ?? BridgeApp.Resources.Values.Strings.NoConnection, text);
 		}
 	}
 }

@@ -79,6 +79,10 @@ namespace BridgeApp.Utils
                             SaveParameterInput(device, s);
                             return true;
                         })
+                .Case<ValueDropdownInput>(async (ValueDropdownInput v, Device device) => {
+                            SaveParameterInput(device, v);
+                            return true;
+                        })
                 .Case<BitToggleInput>   (async (BitToggleInput c, Device device) => {
                             SaveParameterInput(device, c);
                             return true;
