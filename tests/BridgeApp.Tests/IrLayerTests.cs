@@ -27,14 +27,14 @@ namespace BridgeApp.Tests
 		/// <summary>A placement that exists only as a relation id, as handleCommand sees it.</summary>
 		private static Device Placement() => new Device { deviceRelationID = 1_000_000 + new Random().Next(1_000_000) };
 
-		private static List<DeviceInputRelation> Stored(Device device, int count)
+		private static List<DeviceInputRelation> Stored(Device device, int count, Func<List<DeviceInputRelation>, bool> written = null)
 		{
 			List<DeviceInputRelation> rows = null;
 			for (var i = 0; i < 100; i++)
 			{
 				rows = DBConnectorNullable<DeviceInputRelation>.GetInstance().Connection.Table<DeviceInputRelation>()
 					.Where(d => d.deviceId == device.deviceRelationID.Value).ToListAsync().Result;
-				if (rows.Count == count)
+				if (rows.Count == count && (written == null || written(rows)))
 					break;
 				System.Threading.Thread.Sleep(50);
 			}
@@ -174,7 +174,8 @@ namespace BridgeApp.Tests
 			ProjectParameterManager.Instance.handleCommand(placement, toggle);
 			slider.CommandDescriptor().range.def = 30;
 			ProjectParameterManager.Instance.handleCommand(placement, slider);
-			var rows = Stored(placement, 2);
+			bool ToggleOff(List<DeviceInputRelation> r) => r.Any(x => x.controlElement is ToggleInput t && !t.IsActive);
+			var rows = Stored(placement, 2, ToggleOff); // the saves run in the background
 			Assert.Equal(new[] { "LIGHT_ON_OFF", "LIGHT_POWER" }, rows.Select(r => r.controlElement.commandName).OrderBy(n => n));
 			Assert.False(((ToggleInput)rows.Single(r => r.controlElement is ToggleInput).controlElement).IsActive);
 
