@@ -19,11 +19,12 @@ namespace BridgeApp.Tests
 	public class ExportTests
 	{
 		/// <summary>A catalogue product stored as DeviceListPage.OnProductSearched stores a search result.</summary>
-		private static void AddProduct(string orderNumber, string title)
+		private static void AddProduct(string orderNumber, string gtin, string title)
 		{
 			var device = new Device { name = title, definition = title + " " + Guid.NewGuid().ToString("N") };
 			device.attributes.Add(new ResultSV { type = "web_product_title", identifier = "web_product_title", value = title });
 			device.attributes.Add(new ResultSV { type = "artikelnummer", identifier = "artikelnummer", value = orderNumber });
+			device.attributes.Add(new ResultSV { type = "web_product_gtin_number", identifier = "gtin", value = gtin });
 			DBConnector<Device>.GetInstance().Connection.InsertAsync(device).Wait();
 			foreach (var sv in device.attributes)
 			{
@@ -83,7 +84,7 @@ namespace BridgeApp.Tests
 		{
 			var screen = App.Home();
 			var project = "Share " + Guid.NewGuid().ToString("N").Substring(0, 6);
-			AddProduct("EP10427619", "Presence detector DALI, 4 light channels");
+			AddProduct("EP10427619", "2000000000015", "Presence detector DALI, 4 light channels");
 			var placement = CreateProject(screen, project, "Presence detector DALI, 4 light channels")[0];
 			var slider = new DaliPlus().GetControlElements().Values.OfType<IntValueSliderInput>().First(s => s.commandName == "LIGHT_POWER");
 			slider.Options[1].range.def = 70;
@@ -113,8 +114,8 @@ namespace BridgeApp.Tests
 		{
 			var screen = App.Home();
 			var project = "Pdf " + Guid.NewGuid().ToString("N").Substring(0, 6);
-			AddProduct("EP10427619", "Presence detector DALI, 4 light channels");
-			AddProduct("EP10428111", "Light controller DALI, 16 groups");
+			AddProduct("EP10427619", "2000000000015", "Presence detector DALI, 4 light channels");
+			AddProduct("EP10428111", "2000000000022", "Light controller DALI, 16 groups");
 			var placements = CreateProject(screen, project, "Presence detector DALI, 4 light channels", "Light controller DALI, 16 groups");
 
 			var scene = new DaliPlus().GetControlElements().Values.OfType<SceneEditorInput>().Single();
