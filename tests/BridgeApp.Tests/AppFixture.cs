@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using BridgeApp.Database;
+using BridgeApp.Model;
+using BridgeApp.Model.RelationModel;
 using Phone;
 using Xunit;
 
@@ -27,6 +30,25 @@ namespace BridgeApp.Tests
 			Assert.IsType<BridgeApp.View.Pages.DashboardPage>(screen.Page);
 			screen.TakeLines();
 			return screen;
+		}
+
+		/// <summary>A catalogue product stored as DeviceListPage.ProcessDevice stores a search hit, with
+		/// the attributes the pages read (its definition made unique, so the catalogue's own duplicate
+		/// check is not touched).</summary>
+		public static Device StoreProduct(string title, string orderNumber, string gtin)
+		{
+			var device = new Device { name = title, definition = title + " " + Guid.NewGuid().ToString("N") };
+			device.attributes.Add(new ResultSV { name = "Product title", type = "web_product_title", identifier = "title", value = title });
+			device.attributes.Add(new ResultSV { name = "Order number", type = "web_product_order_number", identifier = "artikelnummer", value = orderNumber });
+			device.attributes.Add(new ResultSV { name = "GTIN", type = "web_product_gtin_number", identifier = "gtin", value = gtin });
+			device.attributes.Add(new ResultSV { name = "Series group", type = "web_series_group_title", identifier = "seriesGroup", value = "Ceiling mounted" });
+			DBConnector<Device>.GetInstance().Connection.InsertAsync(device).Wait();
+			foreach (var sv in device.attributes)
+			{
+				DBConnector<ResultSV>.GetInstance().Connection.InsertAsync(sv).Wait();
+				DBConnector<SVDeviceRelation>.GetInstance().Connection.InsertAsync(new SVDeviceRelation { deviceId = device.id, showValueId = sv.id }).Wait();
+			}
+			return device;
 		}
 	}
 }

@@ -18,21 +18,6 @@ namespace BridgeApp.Tests
 {
 	public class ExportTests
 	{
-		/// <summary>A catalogue product stored as DeviceListPage.OnProductSearched stores a search result.</summary>
-		private static void AddProduct(string orderNumber, string gtin, string title)
-		{
-			var device = new Device { name = title, definition = title + " " + Guid.NewGuid().ToString("N") };
-			device.attributes.Add(new ResultSV { type = "web_product_title", identifier = "web_product_title", value = title });
-			device.attributes.Add(new ResultSV { type = "artikelnummer", identifier = "artikelnummer", value = orderNumber });
-			device.attributes.Add(new ResultSV { type = "web_product_gtin_number", identifier = "gtin", value = gtin });
-			DBConnector<Device>.GetInstance().Connection.InsertAsync(device).Wait();
-			foreach (var sv in device.attributes)
-			{
-				DBConnector<ResultSV>.GetInstance().Connection.InsertAsync(sv).Wait();
-				DBConnector<SVDeviceRelation>.GetInstance().Connection.InsertAsync(new SVDeviceRelation { deviceId = device.id, showValueId = sv.id }).Wait();
-			}
-		}
-
 		/// <summary>Dashboard → Projects → add project → floor → room → one placement per product title;
 		/// returns the placements (deviceRelationID = their RoomDeviceRelation id), left on ProjectDetailPage.</summary>
 		private static Device[] CreateProject(Screen screen, string project, params string[] productTitles)
@@ -84,7 +69,7 @@ namespace BridgeApp.Tests
 		{
 			var screen = App.Home();
 			var project = "Share " + Guid.NewGuid().ToString("N").Substring(0, 6);
-			AddProduct("EP10427619", "2000000000015", "Presence detector DALI, 4 light channels");
+			App.StoreProduct("Presence detector DALI, 4 light channels", "EP10427619", "2000000000015");
 			var placement = CreateProject(screen, project, "Presence detector DALI, 4 light channels")[0];
 			var slider = new DaliPlus().GetControlElements().Values.OfType<IntValueSliderInput>().First(s => s.commandName == "LIGHT_POWER");
 			slider.Options[1].range.def = 70;
@@ -114,8 +99,8 @@ namespace BridgeApp.Tests
 		{
 			var screen = App.Home();
 			var project = "Pdf " + Guid.NewGuid().ToString("N").Substring(0, 6);
-			AddProduct("EP10427619", "2000000000015", "Presence detector DALI, 4 light channels");
-			AddProduct("EP10428111", "2000000000022", "Light controller DALI, 16 groups");
+			App.StoreProduct("Presence detector DALI, 4 light channels", "EP10427619", "2000000000015");
+			App.StoreProduct("Light controller DALI, 16 groups", "EP10428111", "2000000000022");
 			var placements = CreateProject(screen, project, "Presence detector DALI, 4 light channels", "Light controller DALI, 16 groups");
 
 			var scene = new DaliPlus().GetControlElements().Values.OfType<SceneEditorInput>().Single();

@@ -41,32 +41,13 @@ namespace BridgeApp.Tests
 
 		private const string Title = "Presence detector, 2 light channels";
 
-		/// <summary>A catalogue product stored as DeviceListPage.ProcessDevice stores a search hit
-		/// (its definition made unique, so the catalogue's own duplicate check is not touched).</summary>
-		private static Device AddProduct()
-		{
-			var device = new Device { name = Title, definition = Title + " " + Uid() };
-			device.attributes.Add(new ResultSV { name = "Product title", type = "web_product_title", identifier = "title", value = Title });
-			device.attributes.Add(new ResultSV { name = "Order number", type = "web_product_order_number", identifier = "artikelnummer", value = "EP10427206" });
-			device.attributes.Add(new ResultSV { name = "GTIN", type = "web_product_gtin_number", identifier = "gtin", value = "2000000000039" });
-			device.attributes.Add(new ResultSV { name = "Series group", type = "web_series_group_title", identifier = "seriesGroup", value = "Ceiling mounted" });
-			var connection = DBConnector<Device>.GetInstance().Connection;
-			connection.InsertAsync(device).Wait();
-			foreach (var sv in device.attributes)
-			{
-				DBConnector<ResultSV>.GetInstance().Connection.InsertAsync(sv).Wait();
-				DBConnector<SVDeviceRelation>.GetInstance().Connection.InsertAsync(new SVDeviceRelation { deviceId = device.id, showValueId = sv.id }).Wait();
-			}
-			return device;
-		}
-
 		/// <summary>A new project with floor "F", room "R" (selected) and, placed there, "Lamp" of a new product.</summary>
 		private static RoomDeviceRelation ProjectWithPlacement(Screen screen, string project)
 		{
 			CreateProject(screen, project);
 			AddNamed(screen, 0, "F");
 			AddNamed(screen, 1, "R");
-			var device = AddProduct();
+			var device = App.StoreProduct(Title, "EP10427206", "2000000000039");
 			TapIcon(screen, 2, 1);
 			screen.Tap(Strings.NEW_DEVICE);
 			screen.Type(Nth(screen, "entry").Number, "Lamp");
