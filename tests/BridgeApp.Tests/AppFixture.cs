@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using BridgeApp.Database;
 using BridgeApp.Model;
 using BridgeApp.Model.RelationModel;
@@ -30,6 +31,18 @@ namespace BridgeApp.Tests
 			Assert.IsType<BridgeApp.View.Pages.DashboardPage>(screen.Page);
 			screen.TakeLines();
 			return screen;
+		}
+
+		/// <summary>The index-th item of the kind on the screen.</summary>
+		public static ScreenItem Nth(Screen screen, string kind, int index = 0) =>
+			screen.Render().Where(i => i.Kind == kind).ElementAt(index);
+
+		/// <summary>Lets the app settle until the page of type T is on top.</summary>
+		public static void WaitForPage<T>(Screen screen)
+		{
+			for (var i = 0; i < 50 && !(screen.Page is T); i++)
+				screen.Settle();
+			Assert.IsType<T>(screen.Page);
 		}
 
 		/// <summary>A catalogue product stored as DeviceListPage.ProcessDevice stores a search hit, with

@@ -8,6 +8,7 @@ using BridgeApp.Utils;
 using BridgeApp.View.Pages;
 using Phone;
 using Xunit;
+using static BridgeApp.Tests.App;
 using Strings = BridgeApp.Resources.Values.Strings;
 
 namespace BridgeApp.Tests
@@ -19,9 +20,6 @@ namespace BridgeApp.Tests
 
 		private static List<Project> Projects() =>
 			DBConnector<Project>.GetInstance().Connection.Table<Project>().ToListAsync().Result;
-
-		private static ScreenItem Nth(Screen screen, string kind, int index = 0) =>
-			screen.Render().Where(i => i.Kind == kind).ElementAt(index);
 
 		private static List<string> Rows(Screen screen) =>
 			screen.Render().Where(i => i.Kind == "row" && !string.IsNullOrEmpty(i.Text)).Select(i => i.Text).ToList();
@@ -57,13 +55,6 @@ namespace BridgeApp.Tests
 			screen.Tap(Strings.OK);
 			WaitForPage<ProjectDetailPage>(screen);
 			return All<RoomDeviceRelation>().Single(r => r.deviceId == device.id);
-		}
-
-		private static void WaitForPage<T>(Screen screen)
-		{
-			for (var i = 0; i < 50 && !(screen.Page is T); i++)
-				screen.Settle();
-			Assert.IsType<T>(screen.Page);
 		}
 
 		private static void OpenProjects(Screen screen)

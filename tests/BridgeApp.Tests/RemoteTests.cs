@@ -13,6 +13,7 @@ using BridgeApp.Resources.Values.Remotes;
 using BridgeApp.View.Pages;
 using Phone;
 using Xunit;
+using static BridgeApp.Tests.App;
 using Strings = BridgeApp.Resources.Values.Strings;
 
 namespace BridgeApp.Tests
@@ -28,16 +29,6 @@ namespace BridgeApp.Tests
 			{ Dali, "Presence detector DALI, 4 light channels" }, { Tw, "Light controller DALI, 16 groups" },
 			{ Pdi, "Presence detector, 2 light channels" }, { Unlisted, "Motion detector, wall mounted" }
 		};
-
-		private static ScreenItem Nth(Screen screen, string kind, int index = 0) =>
-			screen.Render().Where(i => i.Kind == kind).ElementAt(index);
-
-		private static void WaitForPage<T>(Screen screen)
-		{
-			for (var i = 0; i < 50 && !(screen.Page is T); i++)
-				screen.Settle();
-			Assert.IsType<T>(screen.Page);
-		}
 
 		/// <summary>Dashboard bridge item → BridgeListPage → the simulated bridge (a firmware offer refused).</summary>
 		private static void Connect(Screen screen)
