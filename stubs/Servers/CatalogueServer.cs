@@ -27,11 +27,6 @@ namespace Servers
             return LoopbackServer.Start(server.Handle) + "/";
         }
 
-        public static void Stop(string baseUrl)
-        {
-            LoopbackServer.Stop(baseUrl);
-        }
-
         private class Download
         {
             public string id { get; set; }

@@ -25,11 +25,6 @@ namespace Servers
             return LoopbackServer.Start(server.Handle);
         }
 
-        public static void Stop(string baseUrl)
-        {
-            LoopbackServer.Stop(baseUrl);
-        }
-
         private readonly JsonArray entries;
 
         private FirmwareServer()

@@ -1,10 +1,8 @@
 /*
  * Shared part of the stand-in servers (catalogue and firmware services): an HttpListener on a
- * free 127.0.0.1 port that hands every request to a handler, and a registry to stop it by its
- * base URL.
+ * free 127.0.0.1 port that hands every request to a handler.
  */
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -16,8 +14,6 @@ namespace Servers
     internal static class LoopbackServer
     {
         public static readonly string DataFolder = Path.Combine(AppContext.BaseDirectory, "Data");
-
-        private static readonly Dictionary<string, HttpListener> running = new Dictionary<string, HttpListener>();
 
         /// <summary>
         /// Starts a listener on a free loopback port and returns "http://127.0.0.1:PORT" (no slash).
@@ -43,26 +39,9 @@ namespace Servers
                     // the port was taken between the probe and the start
                     continue;
                 }
-                lock (running)
-                {
-                    running[baseUrl] = listener;
-                }
                 Task.Run(() => Serve(listener, handler));
                 return baseUrl;
             }
-        }
-
-        public static void Stop(string baseUrl)
-        {
-            HttpListener listener;
-            lock (running)
-            {
-                if (!running.Remove(baseUrl.TrimEnd('/'), out listener))
-                {
-                    return;
-                }
-            }
-            listener.Close();
         }
 
         private static async Task Serve(HttpListener listener, Action<HttpListenerContext> handler)
