@@ -25,12 +25,8 @@ namespace BridgeApp.BLE.IR.ControlElements
 
         public bool Save { get; set; } = true;
 
-        public CalendarInput(string name, List<CommandDescriptor> partDescriptors, Mode mode)
+        public CalendarInput(string name, List<CommandDescriptor> partDescriptors, Mode mode) : this(name, partDescriptors, mode, DateTime.Now)
         {
-            _commandName = name;
-            _commandDescriptors = partDescriptors;
-            _mode = mode;
-            _dateTime = DateTime.Now;
         }
 
         [JsonConstructor]

@@ -32,13 +32,8 @@ namespace BridgeApp.BLE.IR.ControlElements
         public bool Save { get; set; } = true;
 
         public CommandSliderInput(string name, List<CommandDescriptor> options, Selector selector, Mode mode, CommandDescriptor toggle = null)
+            : this(name, options, selector, mode, toggle, new Dictionary<int, int>())
         {
-            _commandName = name;
-            _commandDescriptors = options;
-            _selectors = selector;
-            _mode = mode;
-            _toggle = toggle;
-            _actives = new Dictionary<int, int>();
         }
 
         [JsonConstructor]
