@@ -96,8 +96,6 @@ namespace Android.App
 	{
 		public Android.Views.IWindowManager WindowManager { get; } = new Android.Views.WindowManager();
 
-		public bool IsFinishing { get; private set; }
-
 		protected virtual void OnCreate(Android.OS.Bundle savedInstanceState)
 		{
 		}
@@ -126,7 +124,6 @@ namespace Android.App
 
 		public void Finish()
 		{
-			IsFinishing = true;
 			Finished?.Invoke(this);
 		}
 
@@ -188,23 +185,18 @@ namespace Android.Content
 
 		public Intent(string action)
 		{
-			Action = action;
 		}
 
-		public string Action { get; }
-		public ActivityFlags Flags { get; private set; }
 		public Android.Net.Uri Data { get; private set; }
 		public string Type { get; private set; }
 
 		public Intent SetFlags(ActivityFlags flags)
 		{
-			Flags = flags;
 			return this;
 		}
 
 		public Intent AddFlags(ActivityFlags flags)
 		{
-			Flags |= flags;
 			return this;
 		}
 

@@ -21,8 +21,6 @@ namespace Xamarin.Forms
 {
 	public static class Forms
 	{
-		public static bool IsInitialized { get; private set; }
-
 		public static void Init(global::Android.Content.Context activity, global::Android.OS.Bundle bundle)
 		{
 			Device.SetIdiom(TargetIdiom.Phone);
@@ -30,7 +28,6 @@ namespace Xamarin.Forms
 			Device.Info = new PhoneDeviceInfo();
 			DependencyService.Register<ISystemResourcesProvider, PhoneResourcesProvider>();
 			DependencyService.Register<IDeserializer, PhoneDeserializer>();
-			IsInitialized = true;
 		}
 	}
 }

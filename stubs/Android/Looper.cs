@@ -49,8 +49,6 @@ namespace Android.OS
 			get { lock (_gate) return _executed; }
 		}
 
-		public static event Action<Exception> Crashed;
-
 		public void Post(Action action) => Enqueue(action, true);
 
 		private void Enqueue(Action action, bool counted)
@@ -186,7 +184,6 @@ namespace Android.OS
 				{
 					Crash = e;
 					Quit();
-					Crashed?.Invoke(e);
 				}
 				lock (_gate)
 				{

@@ -98,11 +98,8 @@ namespace FFImageLoading
 	{
 		public static ImageService Instance { get; } = new ImageService();
 
-		public Config.Configuration Config { get; private set; } = new Config.Configuration();
-
 		public void Initialize(Config.Configuration configuration)
 		{
-			Config = configuration;
 		}
 	}
 }

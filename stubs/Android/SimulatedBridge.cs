@@ -29,7 +29,6 @@ namespace nexus.protocols.ble
 		public static readonly Guid DeviceInformation = Gatt(0x180A);
 
 		private readonly object _gate = new object();
-		private readonly List<byte[]> _irFrames = new List<byte[]>();
 		private byte[] _output = new byte[0];
 		private byte[] _otaOut = new byte[0];
 		private TimeSpan _clockOffset;
@@ -60,12 +59,6 @@ namespace nexus.protocols.ble
 		public bool IsConnected
 		{
 			get { lock (_gate) return _connection != null; }
-		}
-
-		/// <summary>The IR frames received, in order (protocol id, words, payload, CRC).</summary>
-		public IReadOnlyList<byte[]> IrFrames
-		{
-			get { lock (_gate) return _irFrames.ToArray(); }
 		}
 
 		private static Guid Gatt(ushort id) => Guid.Parse(id.ToString("X8") + "-0000-1000-8000-00805F9B34FB");
@@ -129,7 +122,6 @@ namespace nexus.protocols.ble
 				case 0x69:
 				case 0x6A:
 				case 0x6B:
-					_irFrames.Add(frame.ToArray());
 					Printed?.Invoke("ir: " + BitConverter.ToString(frame).Replace('-', ' '));
 					return;
 				case 0x30:

@@ -64,20 +64,15 @@ namespace Xamarin.Forms.Platform.Android
 			}
 		}
 
-		/// <summary>Raised when a dialog opens or closes.</summary>
-		public event EventHandler DialogsChanged;
-
 		public void Show(PhoneDialog dialog)
 		{
 			dialog.Closed += () =>
 			{
 				lock (_dialogs)
 					_dialogs.Remove(dialog);
-				DialogsChanged?.Invoke(this, EventArgs.Empty);
 			};
 			lock (_dialogs)
 				_dialogs.Add(dialog);
-			DialogsChanged?.Invoke(this, EventArgs.Empty);
 		}
 
 		/// <summary>The back key: the top dialog is cancelled, else the pages handle it.

@@ -51,11 +51,9 @@ namespace Xamarin.Essentials
     {
         public ShareFileRequest(string title, ShareFile file)
         {
-            Title = title;
             File = file;
         }
 
-        public string Title { get; }
         public ShareFile File { get; }
     }
 

@@ -79,11 +79,5 @@ namespace ScnViewGestures.Plugin.Forms
         {
             LongTap?.Invoke(this, EventArgs.Empty);
         }
-
-        public void OnDrag(double distanceX, double distanceY)
-        {
-            if (SupportGestures == GestureType.Drag)
-                Drag?.Invoke(this, new DragEventArgs(distanceX, distanceY));
-        }
     }
 }
