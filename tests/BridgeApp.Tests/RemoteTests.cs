@@ -385,14 +385,17 @@ namespace BridgeApp.Tests
 				screen.Type(Nth(screen, "picker", 1).Number, RemoteStrings.MAPPING_OVERRIDE);
 				screen.Type(Nth(screen, "slider").Number, "60");
 				screen.Tap(Strings.NEXT);
+				screen.Type(Nth(screen, "picker", 1).Number, RemoteStrings.MAPPING_OVERRIDE);
+				screen.Tap(Nth(screen, "switch").Number);
 				screen.Tap(Strings.NEXT);
 				Assert.NotNull(screen.Find(SelectorStrings.CHANNEL + " 1: 40%"));
 				Assert.NotNull(screen.Find(SelectorStrings.DALI_CHANNEL + " 1: 60%, " + RemoteStrings.MAPPING_OVERRIDE));
+				Assert.NotNull(screen.Find(SelectorStrings.SWITCH_CHANNEL + " 1: " + RemoteStrings.COMMAND_ON + ", " + RemoteStrings.MAPPING_OVERRIDE));
 				screen.Tap(Strings.Save);
 			});
 			var expected = Locked(DaliIr, F(DaliIr, CommandIdentifier.SCENE_CALL, 0, 3), F(DaliIr, CommandIdentifier.CH1_LIGHT_INTENSITY, 0, 40),
 				F(DaliIr, CommandIdentifier.DALI_CH1_MAP, 0, 1), F(DaliIr, CommandIdentifier.LIGHT_VALUE, 1, 60), F(DaliIr, CommandIdentifier.DALI_CH2_MAP, 0, 1),
-				F(DaliIr, CommandIdentifier.MODE_SWITCH_CH1, 0, 0), F(DaliIr, CommandIdentifier.SCENE_SAVE, 0, 3));
+				F(DaliIr, CommandIdentifier.SWITCH_OFF, 0, 0), F(DaliIr, CommandIdentifier.SWITCH_ON, 0, 0), F(DaliIr, CommandIdentifier.MODE_SWITCH_CH1, 0, 1), F(DaliIr, CommandIdentifier.SCENE_SAVE, 0, 3));
 			Assert.Equal(expected, frames.Where(expected.Contains).Distinct());
 			Assert.Equal(expected.Last(), frames.Last());
 			var stored = Stored<SceneEditorInput>(placement, "SCENE_EDITOR");

@@ -122,7 +122,7 @@ namespace BridgeApp.View.ControlElements.SceneEditor
 
             if (stateContainer.IsVisible)
             {
-                // When this changes IsToggled, Toggled fires and updateState stores the same state
+                // When this changes IsToggled, Toggled fires and updateState stores and sends the same state
                 // back for the same channel.
                 stateSwitch.IsToggled = _input.getState(switchChannel.SelectedIndex);
             }

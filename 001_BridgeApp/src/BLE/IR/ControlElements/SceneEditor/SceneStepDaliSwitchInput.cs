@@ -76,6 +76,7 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
         public void setState(int channel, bool state)
         {
             _stateValues[channel] = state;
+            OnStateChange();
         }
 
         public int getMode(int channel)
