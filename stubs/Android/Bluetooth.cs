@@ -1,5 +1,6 @@
-// Stand-in for Mono.Android's Android.Bluetooth: the adapter (on), the manager's connected GATT
-// devices (those the nexus.protocols.ble adapter holds connections to) and a GATT client.
+// Stand-in for Mono.Android's Android.Bluetooth: the adapter (on, or off with BRIDGEAPP_BLUETOOTH=off),
+// the manager's connected GATT devices (those the nexus.protocols.ble adapter holds connections to)
+// and a GATT client.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -25,7 +26,7 @@ namespace Android.Bluetooth
 	{
 		public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
 
-		public bool IsEnabled { get; private set; } = true;
+		public bool IsEnabled { get; private set; } = System.Environment.GetEnvironmentVariable("BRIDGEAPP_BLUETOOTH") != "off";
 
 		public bool Enable()
 		{

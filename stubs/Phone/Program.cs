@@ -1,7 +1,7 @@
 // The phone stand-in's console: starts the app (Screen.Start on BRIDGEAPP_DATA), prints the screen
 // after every change and the toasts / opened addresses as they come, and reads input lines:
-// N (tap / toggle / open item N), N text (type or choose), hold N (long press), back, scan CODE,
-// quit. End of input quits.
+// N (tap / toggle / open item N), N text (type or choose), "N " (type the empty text), hold N
+// (long press), back, scan CODE, quit. End of input quits.
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -10,7 +10,7 @@ namespace Phone
 {
 	public static class Program
 	{
-		private const string Help = "? N | N text | hold N | back | scan CODE | quit";
+		private const string Help = "? N | N text | \"N \" (empty text) | hold N | back | scan CODE | quit";
 
 		public static int Main(string[] args)
 		{
@@ -70,7 +70,7 @@ namespace Phone
 						break;
 					continue;
 				}
-				if (!Run(screen, command.Trim()))
+				if (!Run(screen, command))
 					break;
 				seen = -1;
 			}
@@ -86,8 +86,9 @@ namespace Phone
 		}
 
 		/// <summary>Runs one input line; false for quit.</summary>
-		private static bool Run(Screen screen, string command)
+		private static bool Run(Screen screen, string line)
 		{
+			var command = line.Trim();
 			var parts = command.Split(new[] { ' ' }, 2);
 			int number;
 			try
@@ -102,10 +103,10 @@ namespace Phone
 					screen.Hold(number);
 				else if (int.TryParse(parts[0], out number))
 				{
-					if (parts.Length == 1)
+					if (parts.Length == 1 && !line.EndsWith(" "))
 						screen.Tap(number);
 					else
-						screen.Type(number, parts[1]);
+						screen.Type(number, parts.Length == 2 ? parts[1] : "");
 				}
 				else
 					Console.WriteLine(Help);

@@ -413,20 +413,25 @@ namespace Phone
 			});
 		}
 
-		private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Cell, object> Appeared =
-			new System.Runtime.CompilerServices.ConditionalWeakTable<Cell, object>();
+		/// <summary>The rows each list has reported as shown, by their item (a recycling list gives a new
+		/// Cell each time it is read).</summary>
+		private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<ListView, Dictionary<object, Cell>> Appeared =
+			new System.Runtime.CompilerServices.ConditionalWeakTable<ListView, Dictionary<object, Cell>>();
 
 		private static void VisitRows(ListView list, List<ScreenItem> items)
 		{
 			var rows = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+			var appeared = Appeared.GetOrCreateValue(list);
+			var shown = new HashSet<object>();
 			for (int i = 0; i < rows.Count; i++)
 			{
 				var index = i;
 				var cell = rows[i];
-				// The list's renderer reports each row it shows for the first time.
-				if (!Appeared.TryGetValue(cell, out _))
+				var item = cell.BindingContext ?? cell;
+				// The list's renderer reports each row it shows for the first time...
+				if (shown.Add(item) && !appeared.ContainsKey(item))
 				{
-					Appeared.Add(cell, null);
+					appeared.Add(item, cell);
 					Looper.MainLooper.Post(() => ((IListViewController)list).SendCellAppearing(cell));
 				}
 				var row = new ScreenItem { TapAction = Enabled(list, () => list.NotifyRowTapped(index, cell)) };
@@ -437,6 +442,12 @@ namespace Phone
 					Visit(viewCell.View, row, "row", items);
 				if (items.Count == before)
 					Add(items, "row", "row " + (i + 1), cell, row.TapAction);
+			}
+			// ...and each row whose item has left the list.
+			foreach (var gone in appeared.Where(a => !shown.Contains(a.Key)).ToList())
+			{
+				appeared.Remove(gone.Key);
+				Looper.MainLooper.Post(() => ((IListViewController)list).SendCellDisappearing(gone.Value));
 			}
 		}
 

@@ -173,6 +173,9 @@ namespace BridgeApp.Tests
 			screen.Type("(" + Strings.SearchHint + ")", "1 light");
 			var rows = screen.Render().Where(i => i.Kind == "row").Select(i => i.Text).ToList();
 			Assert.Equal(new[] { "Presence detector, 1 light channel" }, rows);
+			screen.Type("1 light", "no such product");
+			Assert.NotNull(screen.WaitFor(string.Format(Strings.EmptyText, Strings.Devices)));
+			screen.Type("no such product", "1 light");
 			screen.Tap("Presence detector, 1 light channel");
 			Assert.IsType<BridgeApp.View.Pages.DeviceDetailPage>(screen.Page);
 			var text = screen.Text();
@@ -209,6 +212,7 @@ namespace BridgeApp.Tests
 			Scan(screen, "2000000000015", name);
 			screen.Tap(name);
 			screen.Tap(Strings.Documents.ToUpper());
+			screen.WaitFor("Operating manual");
 			var documents = screen.Render().Select(i => i.Text).ToList();
 			Assert.Contains("Operating manual", documents);
 			Assert.Contains("Detailed operating manual", documents);
