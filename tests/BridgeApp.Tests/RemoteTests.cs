@@ -85,11 +85,13 @@ namespace BridgeApp.Tests
 			return DBConnector<RoomDeviceRelation>.GetInstance().Connection.Table<RoomDeviceRelation>().Where(r => r.definition == name).FirstAsync().Result.id;
 		}
 
-		/// <summary>DeviceDetailPage → options → Parameters (the not-connected alert closed).</summary>
+		/// <summary>DeviceDetailPage → options → Parameters, waiting for the page (its remote is found
+		/// after a database read), the not-connected alert closed.</summary>
 		private static void Parameters(Screen screen)
 		{
 			screen.Tap("ic_arrow_right_white.svg");
 			screen.Tap(Strings.Parameters);
+			WaitForPage<DeviceConfigPage>(screen);
 			if (screen.Dialog?.Title == Strings.NotConnectedAlertTitle)
 				screen.Tap(Strings.OK);
 		}
@@ -107,7 +109,6 @@ namespace BridgeApp.Tests
 			Connect(screen);
 			var placement = Place(screen, gtin);
 			Parameters(screen);
-			WaitForPage<DeviceConfigPage>(screen);
 			return placement;
 		}
 
@@ -167,7 +168,6 @@ namespace BridgeApp.Tests
 			var screen = App.Home();
 			Place(screen, Dali);
 			Parameters(screen);
-			WaitForPage<DeviceConfigPage>(screen);
 			Assert.NotNull(screen.Find(RemoteStrings.SCENE_EDITOR));
 			Assert.Null(screen.Find(RemoteStrings.CHANNEL_AUTOMATION_MODE));
 			screen.Tap(Strings.Advanced.ToUpper());
@@ -204,6 +204,7 @@ namespace BridgeApp.Tests
 				screen.Tap("ic_arrow_right_white.svg");
 				Assert.Null(screen.Find(Strings.Sync));
 				screen.Tap(Strings.Parameters);
+				WaitForPage<DeviceConfigPage>(screen);
 				Assert.Equal(Strings.NotConnectedAlertTitle, screen.Dialog?.Title);
 				Assert.Equal(Strings.NotConnectedAlertContent, screen.Dialog.Message);
 				screen.Tap(Strings.OK);
@@ -438,7 +439,6 @@ namespace BridgeApp.Tests
 			ble.SendReadCommand(service, BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_INPUT), 0x41).Wait();
 			Assert.Equal(0x41, ble.ReadValues(service, output).Result[0]);
 			Parameters(screen);
-			WaitForPage<DeviceConfigPage>(screen);
 			var answer = ble.ReadValues(service, output).Result;
 			Assert.Equal(new byte[] { 0x30, 1 }, answer.Take(2));
 			Assert.True(answer[2] > 0);
