@@ -217,7 +217,7 @@ namespace Phone
 				?? items.FirstOrDefault(i => i.Text != null && i.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
 		}
 
-		/// <summary>Waits until an item (or a line) with that text shows; returns the item (null for a line).</summary>
+		/// <summary>Waits until an item (or a line not yet taken) with that text shows; returns the item (null for a line).</summary>
 		public ScreenItem WaitFor(string text, int timeoutMs = 10000)
 		{
 			var clock = System.Diagnostics.Stopwatch.StartNew();
@@ -225,7 +225,7 @@ namespace Phone
 			{
 				Settle(timeoutMs);
 				var item = Find(text);
-				if (item != null || Lines.Any(l => l.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
+				if (item != null || Lines.Skip(_linesTaken).Any(l => l.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
 					return item;
 				if (clock.ElapsedMilliseconds > timeoutMs)
 					throw new TimeoutException("\"" + text + "\" did not show. The screen:\n" + Text());
