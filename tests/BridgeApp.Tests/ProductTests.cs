@@ -114,6 +114,11 @@ namespace BridgeApp.Tests
 			screen.Tap(Strings.SearchButton);
 			Assert.IsType<BridgeApp.View.Pages.ProductSearchPage>(screen.Page);
 			screen.Type(screen.Render().First(i => i.Kind == "entry").Number, term);
+			// the page keeps its last hits and ignores a search while one runs: wait for the answer
+			var searching = typeof(BridgeApp.View.Pages.ProductSearchPage).GetField("isSearching", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			for (var i = 0; i < 200 && (bool)searching.GetValue(screen.Page); i++)
+				Thread.Sleep(100);
+			screen.Settle();
 		}
 
 		[Fact]
