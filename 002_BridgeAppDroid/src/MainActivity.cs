@@ -65,12 +65,11 @@ namespace BridgeApp.Droid
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
             //Needs special handling cause they dont use PermissionAsync and Task. 
-            if (permissions.Length > 0 && permissions[0].Equals("android.permission.CAMERA")
-                && grantResults.Length > 0 && grantResults[0] == Permission.Granted)
+            //Each handler completes only the request it made, so both get the result.
+            if (permissions.Length > 0 && permissions[0].Equals("android.permission.CAMERA"))
             {
                 ZXing.Net.Mobile.Android.PermissionsHandler.OnRequestPermissionsResult(
                     requestCode, permissions, grantResults);
-                return;
             }
 
             //Needed by NuGet package Plugin.Permissions

@@ -322,8 +322,8 @@ namespace BridgeApp.BLE
         public void OnDiscovered(Bridge bridge)
         {
             // Unlike the connect and disconnect callbacks, observers are called directly on the
-            // service's thread without going to the main thread.
-            foreach (BLEObserver observer in _observers)
+            // service's thread without going to the main thread, over a copy of the list.
+            foreach (BLEObserver observer in _observers.ToList())
             {
                 observer.DeviceFound(bridge);
             }

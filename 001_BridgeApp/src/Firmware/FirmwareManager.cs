@@ -234,6 +234,8 @@ namespace BridgeApp.Firmware
         }
 
 
+        private System.Collections.Specialized.NotifyCollectionChangedEventHandler downloadAdded;
+
         protected void downloadNewFirmware()
         {
             var downloadManager = CrossDownloadManager.Current;
@@ -252,6 +254,8 @@ namespace BridgeApp.Firmware
 
                             break;
                         case DownloadFileStatus.FAILED:
+                            this.IsUpdating = false;
+                            this.UpdateObserver("FLASHING_ERROR", 103);
                             break;
                         case DownloadFileStatus.INITIALIZED:
                             break;
@@ -262,12 +266,14 @@ namespace BridgeApp.Firmware
                     }
             });
 
-            downloadManager.CollectionChanged += (sender, e) =>
+            downloadManager.CollectionChanged -= downloadAdded;
+            downloadAdded = (sender, e) =>
             {
                 if (e.NewItems != null)
                     foreach (IDownloadFile newItem in e.NewItems)
                         ((INotifyPropertyChanged)newItem).PropertyChanged += (sender2, e2) => itemStatusChanged((IDownloadFile)sender2, e2.PropertyName);
             };
+            downloadManager.CollectionChanged += downloadAdded;
 
 
             string uri = FirmwareRestConstants.getRestString(FirmwareRestConstants.getFileForDeviceVersion);
@@ -365,7 +371,7 @@ namespace BridgeApp.Firmware
                 {
                     prog += step;
                     this.UpdateObserver("STAGE_FLASHING", 20 + (int)(Math.Round(prog)));
-                    if (payloadLength + firmware.data.Length <= 32)
+                    if (payloadLength + firmware.data.Length <= 32 && (payloadLength == 0 || AdressOf(firmware.adress) == AdressOf(payloadAdress) + payloadLength))
                     {
                         if (payloadLength == 0)
                         {
@@ -421,6 +427,8 @@ namespace BridgeApp.Firmware
             catch (Exception e)
             {
                 this.UpdateObserver("FLASHING_ERROR", 200);
+                this.IsUpdating = false;
+                return;
             }
             this.UpdateObserver("STAGE_FLASHING", 100);
 
@@ -480,6 +488,11 @@ namespace BridgeApp.Firmware
 
 
 
+        private static long AdressOf(byte[] adress)
+        {
+            return (long)adress[0] << 24 | (long)adress[1] << 16 | (long)adress[2] << 8 | adress[3];
+        }
+
         BridgeApp.BLE.BLEManager ble;
         string service;
 
@@ -508,6 +521,9 @@ namespace BridgeApp.Firmware
                             lin.data = Enumerable.Range(0, dataString.Length / 2).Select(x => Convert.ToByte(dataString.Substring(x * 2, 2), 16)).ToArray();
 
                             firmwarelines.Add(lin);
+                            break;
+                        case "04": //Record Type Extended Linear Address
+                            extAdress = line.Substring(9, 4);
                             break;
                         case "01": //Record Type EOF
                             end = true;

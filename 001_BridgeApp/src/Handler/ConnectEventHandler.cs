@@ -35,12 +35,14 @@ namespace BridgeApp.Handler
             }
         }
         /// <summary>
-        /// Replaces any existing instance, and the private constructor it chains to registers the
-        /// new one as an observer. Call it before connections arrive so the dialogs have a
+        /// Replaces any existing instance, which stops observing, and the private constructor it
+        /// chains to registers the new one as an observer. Call it before connections arrive so the dialogs have a
         /// navigation listener.
         /// </summary>
         public static ConnectEventHandler InitInstance(IPageNavigation navigation)
         {
+            if (instance != null)
+                BLEManager.GetInstance().RemoveObserver(instance);
             instance = new ConnectEventHandler(navigation);
             return instance;
         }

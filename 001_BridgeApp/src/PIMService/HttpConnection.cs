@@ -56,20 +56,34 @@ namespace BridgeApp.PIMService
         {
             if (!await _connectivityService.InternetAvailable()) { return false; }
             Uri uri = new Uri(HttpConstants.ServiceUrl + HttpConstants.ChangeSessionLocaleService + "?jsessionid=" + _sessionId + "&locale=en-GB");
-            var jsonResponseString = await _client.GetAsync(uri).Result.Content.ReadAsStringAsync();
-            dynamic jsonResponse = JsonConvert.DeserializeObject(jsonResponseString);
-            string previousLocale = jsonResponse?.previousLocale;
-            string newLocale = jsonResponse?.newLocale;
-            return jsonResponse?.success;
+            try
+            {
+                var jsonResponseString = await (await _client.GetAsync(uri)).Content.ReadAsStringAsync();
+                dynamic jsonResponse = JsonConvert.DeserializeObject(jsonResponseString);
+                string previousLocale = jsonResponse?.previousLocale;
+                string newLocale = jsonResponse?.newLocale;
+                return jsonResponse?.success;
+            }
+            catch (Exception ex) when (ex is HttpRequestException || ex is JsonReaderException)
+            {
+                return false;
+            }
         }
 
         public async Task<bool> DeleteSession()
         {
             if (!await _connectivityService.InternetAvailable()) { return false; }
             Uri uri = new Uri(HttpConstants.ServiceUrl + HttpConstants.DeleteSessionService);
-            var jsonResponseString = await _client.GetAsync(uri).Result.Content.ReadAsStringAsync();
-            dynamic jsonResponse = JsonConvert.DeserializeObject(jsonResponseString);
-            return jsonResponse?.success;
+            try
+            {
+                var jsonResponseString = await (await _client.GetAsync(uri)).Content.ReadAsStringAsync();
+                dynamic jsonResponse = JsonConvert.DeserializeObject(jsonResponseString);
+                return jsonResponse?.success;
+            }
+            catch (Exception ex) when (ex is HttpRequestException || ex is JsonReaderException)
+            {
+                return false;
+            }
         }
 
         public async Task<string> Search(string term, List<Tuple<string, string>> resultSVs)
@@ -81,7 +95,7 @@ namespace BridgeApp.PIMService
                 return result;
             }
 
-            string query = HttpConstants.ServiceUrl + HttpConstants.SearchService + "?term=" + term + "&";
+            string query = HttpConstants.ServiceUrl + HttpConstants.SearchService + "?term=" + Uri.EscapeDataString(term) + "&";
             foreach (Tuple<string, string> sv in resultSVs)
             {
                 query += sv.Item1 + "=" + sv.Item2 + "&";

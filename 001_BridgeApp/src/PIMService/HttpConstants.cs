@@ -5,7 +5,7 @@ namespace BridgeApp.PIMService
     public class HttpConstants
     {
         public const string web_main_category_title = "web_main_category_title";
-        public const string web_sub_category_title = "web_main_category_title";
+        public const string web_sub_category_title = "web_sub_category_title";
         public const string web_series_title = "web_series_title";
         public const string web_series_description = "web_series_description";
         public const string web_series_benefits = "web_series_benefits";

@@ -101,7 +101,7 @@ namespace BridgeApp.PIMService
                 {
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                     {
-                        if (resultObj["error"].Value<string>() != null)
+                        if (resultObj["error"]?.Value<string>() != null)
                         {
                             // show error from server
                             notificationService.ShortAlert(resultObj["error"].ToString());
@@ -127,7 +127,15 @@ namespace BridgeApp.PIMService
 
             Device device = null;
 
-            JObject resultObj = JObject.Parse(result);
+            JObject resultObj;
+            try
+            {
+                resultObj = JObject.Parse(result);
+            }
+            catch (Newtonsoft.Json.JsonReaderException)
+            {
+                resultObj = new JObject { ["success"] = false };
+            }
             if ((bool)resultObj["success"] && (int)resultObj["size"] == 1)
             {
 
@@ -162,7 +170,7 @@ namespace BridgeApp.PIMService
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
                 {
                     INotificationService notificationService = DependencyService.Get<INotificationService>();
-                    if (resultObj["error"].Value<string>() != null)
+                    if (resultObj["error"]?.Value<string>() != null)
                     {
                         // show error from server
                         notificationService.ShortAlert(resultObj["error"].ToString());

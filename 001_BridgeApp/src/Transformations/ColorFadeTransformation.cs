@@ -82,7 +82,7 @@ namespace BridgeApp.Transformations
         /// </summary>
         /// <param name="sender">sender</param>
         /// <param name="e">Event Args for the Fnish Event.</param>
-        void Finished(object sender, CachedImageEvents.FinishEventArgs e)
+        async void Finished(object sender, CachedImageEvents.FinishEventArgs e)
         {
             if (!_finished && _started && !_highlight)
             {
@@ -93,11 +93,12 @@ namespace BridgeApp.Transformations
             {
                 if (_highlightCount > 0)
                 {
-                    DateTime now;
-                    do
+                    var wait = _duration - (DateTime.Now.Ticks - _startTime);
+                    if (wait > 0)
                     {
-                        now = DateTime.Now;
-                    }while ((now.Ticks - _startTime) < _duration);
+                        await Task.Delay(TimeSpan.FromTicks(wait));
+                    }
+                    _startTime = DateTime.Now.Ticks;
 
                     if (!_finished && _started)
                     {
@@ -111,10 +112,14 @@ namespace BridgeApp.Transformations
                     }
                     _highlightCount--;
                 }
-                else
+                else if (!_finished)
                 {
                     _toClr = new Task(() => { TransformToFrom(); });
                     _toClr.Start();
+                }
+                else
+                {
+                    Dispose();
                 }
             }
             else
@@ -146,9 +151,9 @@ namespace BridgeApp.Transformations
             dic.Add(_from, _to);
             _image.ReplaceStringMap.Clear();
             _image.ReplaceStringMap = dic;
-            _image.ReloadImage();
             _finished = false;
             _started = true;
+            _image.ReloadImage();
         }
 
         /// <summary>
@@ -160,8 +165,8 @@ namespace BridgeApp.Transformations
             dic.Add(_to, _from);
             _image.ReplaceStringMap.Clear();
             _image.ReplaceStringMap = dic;
-            _image.ReloadImage();
             _finished = true;
+            _image.ReloadImage();
         }
 
         /// <summary>

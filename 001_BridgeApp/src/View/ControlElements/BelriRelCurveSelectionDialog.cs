@@ -233,7 +233,7 @@ namespace BridgeApp.View.ControlElements
         {
             if (_curveMode != "")
             {
-                int index = (int)Enum.Parse(typeof(BelriRelLocationHelper.BelriRelModes), _curveMode);
+                int index = Enum.IsDefined(typeof(BelriRelLocationHelper.BelriRelModes), _curveMode) ? (int)Enum.Parse(typeof(BelriRelLocationHelper.BelriRelModes), _curveMode) : -1;
                 if (index >= 0)
                 {
                     this._curveModePicker.SelectedIndex = index;
@@ -269,7 +269,7 @@ namespace BridgeApp.View.ControlElements
             } else
             {
                 this._continentPicker.SelectedIndex = 0;
-                if (_continent == "")
+                if (!locationMapping.ContainsKey(_continent))
                 {
                     _continent = locationMapping.ToList()[0].Key;
                 }

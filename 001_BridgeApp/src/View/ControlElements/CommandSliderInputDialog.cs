@@ -205,6 +205,7 @@ namespace BridgeApp.View.ControlElements
 
         private void TriggerClicked()
         {
+            selection.Value = 0;
             _input.ActiveDescriptor = -1;
             selection.Opacity = 0.4;
             triggerIcon.Opacity = 1;

@@ -210,12 +210,16 @@ namespace BridgeApp.View.ControlElements
         {
             Picker combo = (Picker)sender;
             _input.Selector().SetActiveCommandDescriptor(combo.SelectedIndex);
+            var def = _input.CommandDescriptor().range.def;
             UpdateBounds();
+            _input.CommandDescriptor().range.def = def;
             UpdateContent();
         }
 
         private void UpdateBounds()
         {
+            if (_input.CommandDescriptor().range.max < selection.Minimum)
+                selection.Minimum = _input.CommandDescriptor().range.min;
             selection.Maximum = _input.CommandDescriptor().range.max;
             selection.Minimum = _input.CommandDescriptor().range.min;
         }

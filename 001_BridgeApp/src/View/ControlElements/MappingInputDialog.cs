@@ -15,7 +15,7 @@ namespace BridgeApp.View.ControlElements
         MappingInput _input;
         private String _title;
         private ResourceProvider _resProvider;
-        private Picker selector;
+        private Picker selector = new Picker();
         IControlElementCallback _callback;
         private Dictionary<int, Label> _sliderLabels;
 
@@ -56,8 +56,8 @@ namespace BridgeApp.View.ControlElements
                     Slider slider = new Slider() {
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         VerticalOptions = LayoutOptions.Center,
-                        Minimum = ((SliderMappingOption)option).min,
                         Maximum = ((SliderMappingOption)option).max,
+                        Minimum = ((SliderMappingOption)option).min,
                         Value = ((SliderMappingOption)option).def,
                         Margin = ResourceProvider.Android ? new Thickness(-16,-4) : new Thickness(0, -4)
                     };

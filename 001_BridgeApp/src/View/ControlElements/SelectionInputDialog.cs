@@ -105,8 +105,8 @@ namespace BridgeApp.View.ControlElements
                     options.Items.Add(descriptor.description);
                 }
             }
-            selector.SelectedIndexChanged += OptionChanged;
-            selector.SelectedIndex = 0;
+            options.SelectedIndexChanged += OptionChanged;
+            options.SelectedIndex = 0;
 
             
 

@@ -173,7 +173,7 @@ namespace BridgeApp.View.ControlElements
 					}
 				}
 				selector.SelectedIndexChanged += SelectorChanged;
-				selector.SelectedIndex = 0;
+				selector.SelectedIndex = _input.Selector().GetActiveCommandDescriptorIndex();
 			}
 
 

@@ -100,7 +100,7 @@ namespace BridgeApp.View.ControlElements
 					}
 				}
 				selector.SelectedIndexChanged += SelectorChanged;
-				selector.SelectedIndex = 0;
+				selector.SelectedIndex = _input.Selector().GetActiveCommandDescriptorIndex();
 			}
 
 			Frame _frame = new Frame

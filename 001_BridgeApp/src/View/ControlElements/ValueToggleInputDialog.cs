@@ -24,6 +24,8 @@ namespace BridgeApp.View.ControlElements
         Picker selector;
         IControlElementCallback _callback;
         int _selectorCount = -1;
+        // The selector entry the picker's first item stands for; the picker lists a trailing subset when a selector count is given.
+        int _firstDescriptor = 0;
 
         public ValueToggleInputDialog(string title, ValueToggleInput input, IControlElementCallback callback, int selectorCount)
         {
@@ -167,6 +169,7 @@ namespace BridgeApp.View.ControlElements
                     int uniqueDescriptorCount = _input.Selector().GetUniqueSelectorCount();
                     int totalDescriptorCount = _input.Selector().CommandDescriptors.Count;
                     int firstDescriptorIndex = totalDescriptorCount - uniqueDescriptorCount;
+                    _firstDescriptor = firstDescriptorIndex;
 
                     for (int i = firstDescriptorIndex; i < totalDescriptorCount && i < firstDescriptorIndex + _selectorCount; ++i)
                     {
@@ -175,7 +178,7 @@ namespace BridgeApp.View.ControlElements
                 }
 
                 selector.SelectedIndexChanged += SelectorChanged;
-                selector.SelectedIndex = 0;
+                selector.SelectedIndex = Math.Max(0, _input.Selector().GetActiveCommandDescriptorIndex() - _firstDescriptor);
             }
 
             var container = new Frame()
@@ -256,7 +259,7 @@ namespace BridgeApp.View.ControlElements
         private void SelectorChanged(object sender, EventArgs e)
         {
             var picker = (Picker)sender;
-            _input.Selector().SetActiveCommandDescriptor(picker.SelectedIndex);
+            _input.Selector().SetActiveCommandDescriptor(picker.SelectedIndex + _firstDescriptor);
             UpdateContent();
         }
 

@@ -22,6 +22,7 @@ namespace BridgeApp.View.Controls
         public CardViewHeader(bool editTitleOnly=false)
         {
             InitializeComponent();
+            _editTitleOnly = editTitleOnly;
             Editable = true;
 
             Options.Source = ResourceProvider.GetInstance().GetSvgImageFromRes("ic_arrow_right_white.svg");
@@ -30,8 +31,6 @@ namespace BridgeApp.View.Controls
 
             Header.Unfocused += HeaderFocused;
             Desc.Unfocused += DescFocused;
-
-            _editTitleOnly = editTitleOnly;
         }
 
         private void DescFocused(object sender, FocusEventArgs e)

@@ -53,7 +53,7 @@ namespace BridgeApp.View.Controls
         private void TouchDown(object sender, PositionEventArgs e)
         {
             startX = e.PositionX - positionX;
-            startY = e.PositionY;
+            startY = e.PositionY - positionY;
         }
 
         private double positionX;

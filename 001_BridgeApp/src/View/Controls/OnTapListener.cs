@@ -23,7 +23,7 @@ namespace BridgeApp.View.Controls
 
         public void OnTap(Func<string,object> method)
         {
-            _action.Invoke(method);
+            _action?.Invoke(method);
         }
 
      

@@ -70,7 +70,7 @@ namespace BridgeApp.View.DialogPages
             {
                 var val = Math.Round(e.NewValue / StepValue);
                 valSwitch.Value = val * StepValue;
-                switchVal.Text = e.NewValue + unit;
+                switchVal.Text = valSwitch.Value + unit;
             };
             
             var okButton = new Button()

@@ -44,7 +44,7 @@ namespace BridgeApp.View.DialogPages
 
             };
 
-            cancelButton.Clicked += async (s, e) => { await PopupNavigation.Instance.PopAsync(true); };
+            cancelButton.Clicked += (s, e) => { _deny.Invoke(); };
 
             _options = options;
             var list = new List<string>();

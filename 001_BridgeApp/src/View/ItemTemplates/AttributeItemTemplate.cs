@@ -123,7 +123,7 @@ namespace BridgeApp.View.ItemTemplates
         {
             // Other property notifications, such as size or layout, are ignored; only a Text
             // change triggers stripping.
-            if (e.PropertyName.Equals(Label.TextProperty.PropertyName))
+            if (e.PropertyName.Equals(Label.TextProperty.PropertyName) && ((Label)sender).Text != null)
             {
                 Label label = (Label)sender;
                 label.Text = StripHTML(label.Text);

@@ -2,8 +2,8 @@
  * Builds project rows with an optional selection switch, the project name, an info label and a
  * plus icon, wrapped in a ViewGestures container. Touch feedback and the OnTap and OnLongPress
  * events work as in the device row template, with the ViewCell as sender. The switch is visible
- * only when the template is created with activeEdit true, and toggling it records its value in
- * _selected.
+ * only when the template is created with activeEdit true, and toggling it adds the row's project
+ * to _selected or removes it.
  */
 using XLabs.Forms.Behaviors;
 using Xamarin.Forms;
@@ -24,10 +24,9 @@ namespace BridgeApp.View.ItemTemplates
         /// </summary>
         private bool _activeEdit = false;
         /// <summary>
-        /// One flag for the whole template. Every row's switch writes to it, so it holds the state
-        /// of whichever switch was toggled last, not a per-row selection.
+        /// The projects whose row switch is on.
         /// </summary>
-        public bool _selected = false;
+        public System.Collections.Generic.HashSet<object> _selected = new System.Collections.Generic.HashSet<object>();
         public delegate void Tap<GestureResult>(object sender);
         public event Tap<GestureResult> OnTap;
 
@@ -148,7 +147,10 @@ namespace BridgeApp.View.ItemTemplates
         void IsToggled(object sender, ToggledEventArgs e)
         {
             // e.Value is the switch's new state: true when turned on, false when turned off.
-            _selected = e.Value;
+            if (e.Value)
+                _selected.Add(((Switch)sender).BindingContext);
+            else
+                _selected.Remove(((Switch)sender).BindingContext);
         }
     }
 }

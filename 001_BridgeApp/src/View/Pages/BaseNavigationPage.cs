@@ -25,6 +25,7 @@ namespace BridgeApp.View.Pages
             Pushed += StackModified;
             BarBackgroundColor = ResourceProvider.GetInstance().GetColor(Colors.OBDAVORed);
             NavigationPage.SetHasNavigationBar(contentPage, false);
+            _page = contentPage;
             PushAsync(contentPage, true);
             contentPage.SetNavigationListener(this);
         }
@@ -69,7 +70,7 @@ namespace BridgeApp.View.Pages
 
         public async Task<bool> DisplayModalDialog(PopupPage modalDialog)
         {
-            if (modalDialog != null && PopupNavigation.Instance.PopupStack.Count > 0 && !PopupNavigation.Instance.PopupStack[0].Equals(modalDialog) || PopupNavigation.Instance.PopupStack.Count == 0)
+            if (modalDialog != null && (PopupNavigation.Instance.PopupStack.Count > 0 && !PopupNavigation.Instance.PopupStack[0].Equals(modalDialog) || PopupNavigation.Instance.PopupStack.Count == 0))
             {
                 await PopupNavigation.Instance.PushAsync(modalDialog);
             }

@@ -33,11 +33,14 @@ namespace BridgeApp.View.Pages
         private DatePicker _dateInput;
         private TimePicker _timeInput;
         private Slider _keyBrightnessSlider;
+        private bool _keyBrightnessUnknown;
         private Label _keyBrightnessLabel;
         private Label _BrightnesLabel;
         private Label _firmwareSMTLabel, _firmwareBluetoothLabel, _firmwareHardwareLabel;
 
         private bool _updateLoopActive = false;
+        // Counts the loops started; a loop that is no longer the last one started ends.
+        private int _updateLoop = 0;
         private bool _updatingDateTime = false;
 
         private FirmwareUpdateCheckResponse firmwareAvailable;
@@ -216,7 +219,7 @@ namespace BridgeApp.View.Pages
 
                 _keyBrightnessLabel.Text = _keyBrightnessSlider.Value + "%";
 
-                if ((e.NewValue % 25 == 0) && !isUpdating())
+                if ((e.NewValue % 25 == 0) && !isUpdating() && !_keyBrightnessUnknown)
                 {
                     var servUUID = BLEConstants.GetCustomUUID(0x0000);
                     var charUUID = BLEConstants.GetCustomUUID(0x1001);
@@ -740,10 +743,6 @@ namespace BridgeApp.View.Pages
 
         protected override async void OnAppearing()
         {
-            if (_bleSending.CurrentCount == 0)
-            {
-                _bleSending.Release();
-            }
             base.OnAppearing();
             await App.updateBridgeValues.WaitAsync();
 
@@ -787,7 +786,8 @@ namespace BridgeApp.View.Pages
         private async void updateValues()
         {
             _updateLoopActive = true;
-            while (_updateLoopActive)
+            var loop = ++_updateLoop;
+            while (_updateLoopActive && loop == _updateLoop)
             {
                 if (!isUpdating())
                 {
@@ -862,7 +862,10 @@ namespace BridgeApp.View.Pages
                     }
                     else
                     {
+                        // Shows 50 % without writing it to the bridge, whose setting is unknown.
+                        _keyBrightnessUnknown = true;
                         _keyBrightnessSlider.Value = 50;
+                        _keyBrightnessUnknown = false;
                         _keyBrightnessLabel.Text = "50%";
                     }
                 }

@@ -92,7 +92,7 @@ namespace BridgeApp.View.Pages
                     await bleScanConnect.WaitAsync();
                     _cancelationTokenSource = new CancellationTokenSource();
                     _cancelationTokenSource.CancelAfter(15000);
-                    _bleManager.Scan(_cancelationTokenSource.Token);
+                    await _bleManager.Scan(_cancelationTokenSource.Token);
                     bleScanConnect.Release();
 
                     _scanning = false;

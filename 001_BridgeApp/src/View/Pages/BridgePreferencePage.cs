@@ -31,6 +31,8 @@ namespace BridgeApp.View.Pages
 
         private byte[] irPowerLevel;
         private bool _updateLoopActive;
+        // Counts the loops started; a loop that is no longer the last one started ends.
+        private int _updateLoop;
 
         private const int TASK_TIMEOUT = 500;
         private const int UPDATE_CYCLE = 1000;
@@ -290,11 +292,11 @@ namespace BridgeApp.View.Pages
             try
             {
                 await updateIRPowerStatus();
-                updateValues();
             }
             catch
             {
             }
+            updateValues();
         }
 
         protected override async void OnDisappearing()
@@ -306,7 +308,8 @@ namespace BridgeApp.View.Pages
         private async void updateValues()
         {
             _updateLoopActive = true;
-            while (_updateLoopActive)
+            var loop = ++_updateLoop;
+            while (_updateLoopActive && loop == _updateLoop)
             {
                 try
                 {
@@ -410,7 +413,19 @@ namespace BridgeApp.View.Pages
                 connectionSwitch.Toggled -= ConnectionToggle;
                 connectionSwitch.IsToggled = true;
                 connectionSwitch.Toggled += ConnectionToggle;
+
+                connectionLbl.Text = Strings.Disconnect;
+                prefImage.Source = _resProvider.GetSvgImageFromRes("ic_bridge_prefs_active.svg");
+                prefImage.GestureRecognizers.Add(new TapGestureRecognizer
+                {
+                    Command = new Command(_ =>
+                    {
+                        _navigationListener.ChangePage(GetInstance(typeof(BridgeConfigPage)), true);
+                    })
+                });
             }
+            if (Parent != null)
+                updateValues();
         }
 
         public override void DeviceDisconnected()
@@ -466,7 +481,7 @@ namespace BridgeApp.View.Pages
                 byte[] command = new byte[1 + 16 + 1];
                 command[0] = 90;
                 byte[] nameBytes = Encoding.UTF8.GetBytes(nameToSend.ToCharArray());
-                Array.Copy(nameBytes, 0, command, 1, nameBytes.Length);
+                Array.Copy(nameBytes, 0, command, 1, Math.Min(nameBytes.Length, 16));
                 try
                 {
                     await _bleManager.SendCustomBridgeCommand(writeUUID, selectedUUID, command);

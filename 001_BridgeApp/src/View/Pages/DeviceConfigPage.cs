@@ -318,6 +318,8 @@ namespace BridgeApp.View.Pages
         #region connection handling
 
         private bool _updateLoopActive = false;
+        // Counts the loops started; a loop that is no longer the last one started ends.
+        private int _updateLoop = 0;
 
         private const int UPDATE_CYCLE = 60000;
 
@@ -326,8 +328,9 @@ namespace BridgeApp.View.Pages
         private async void HoldDeviceConnection()
         {
             _updateLoopActive = true;
+            var loop = ++_updateLoop;
 
-            while (_updateLoopActive)
+            while (_updateLoopActive && loop == _updateLoop)
             {
                 try
                 {
@@ -468,7 +471,7 @@ namespace BridgeApp.View.Pages
             {
                 s += t.Seconds + " " + (t.Seconds > 1 ? Strings.Seconds : Strings.Second);
             }
-            else
+            else if (s == "")
             {
                 s += 1 + " " + Strings.Second;
             }

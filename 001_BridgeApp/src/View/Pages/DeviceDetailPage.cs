@@ -527,6 +527,9 @@ namespace BridgeApp.View.Pages
 
         private async void SynchroniseParameters()
         {
+            // A product that no remote supports has no remote until one is picked under Parameters.
+            if (GetRemoteType() == null)
+                return;
             if (_commandManager.IsReady)
             {
                 List<DeviceInputRelation> storedInputs = await DBConnectorNullable<DeviceInputRelation>.GetInstance().Connection.Table<DeviceInputRelation>().Where(d => d.deviceId == _device.deviceRelationID).ToListAsync();

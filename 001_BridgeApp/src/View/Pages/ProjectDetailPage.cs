@@ -238,7 +238,7 @@ namespace BridgeApp.View.Pages
             _ = Task.Run(async () => {
                 var bindingActive = await checkBindActve();
 
-                _bridgeControl.bindingActive(bindingActive);
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => _bridgeControl.bindingActive(bindingActive));
             });
 
         }
@@ -275,7 +275,7 @@ namespace BridgeApp.View.Pages
             _ = Task.Run(async () => {
                 var bindingActive = await checkBindActve();
 
-                _bridgeControl.bindingActive(bindingActive);
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() => _bridgeControl.bindingActive(bindingActive));
             });
         }
 
@@ -300,7 +300,7 @@ namespace BridgeApp.View.Pages
             await DBConnector<BridgeDeviceRelation>.GetInstance().Connection.Table<BridgeDeviceRelation>().DeleteAsync(bdr => bdr.relationHash == hash)
                 .ContinueWith(i =>
                 {
-                    ToggleBridgeButton();
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(ToggleBridgeButton);
                 });
         }
 
@@ -319,7 +319,7 @@ namespace BridgeApp.View.Pages
             await DBConnector<BridgeDeviceRelation>.GetInstance().Connection.InsertAsync(relation)
                 .ContinueWith(i =>
                 {
-                    ToggleBridgeButton();
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(ToggleBridgeButton);
                 });
         }
 

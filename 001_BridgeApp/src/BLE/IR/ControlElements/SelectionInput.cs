@@ -126,7 +126,7 @@ namespace BridgeApp.BLE.IR.ControlElements
 
                 if (entry.Value)
                 {
-                    selected.Add(new Tuple<CommandDescriptor, CommandDescriptor>(selectedCommand, _commandDescriptors[entry.Key][1]));
+                    selected.Add(new Tuple<CommandDescriptor, CommandDescriptor>(selectedCommand, _commandDescriptors[entry.Key][_commandDescriptors[entry.Key].Count > 1 ? 1 : 0]));
                 }
                 else
                 {

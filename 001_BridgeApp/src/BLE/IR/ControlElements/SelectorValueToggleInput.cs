@@ -106,7 +106,7 @@ namespace BridgeApp.BLE.IR.ControlElements
                     selectedCommand = _selectors.CommandDescriptors[entry.Key];
                 }
 
-                selected.Add(new Tuple<CommandDescriptor, CommandDescriptor>(selectedCommand, _commandDescriptors[entry.Key]));
+                selected.Add(new Tuple<CommandDescriptor, CommandDescriptor>(selectedCommand, _commandDescriptors[entry.Value ? 0 : 1]));
             }
 
             return selected;

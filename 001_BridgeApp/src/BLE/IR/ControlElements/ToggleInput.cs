@@ -106,7 +106,7 @@ namespace BridgeApp.BLE.IR.ControlElements
                 if (option.Value)
                     ret.Add(new Tuple<CommandDescriptor, CommandDescriptor>(select, _commandDescriptors[option.Key][0]));
                 else
-                    ret.Add(new Tuple<CommandDescriptor, CommandDescriptor>(select, _commandDescriptors[option.Key][1]));
+                    ret.Add(new Tuple<CommandDescriptor, CommandDescriptor>(select, _commandDescriptors[option.Key][_commandDescriptors[option.Key].Count > 1 ? 1 : 0]));
             }
 
             return ret;

@@ -100,7 +100,7 @@ namespace BridgeApp.BLE.IR.ControlElements
                 index = index >= _commandDescriptors.Count ? 0 : index;
                 if (value >= 0)
                 {
-                    _actives[_selectors?.GetActiveCommandDescriptorIndex() ?? 0] = value;
+                    _actives[index] = value;
                 }
             }
         }
@@ -125,7 +125,7 @@ namespace BridgeApp.BLE.IR.ControlElements
             {
                 index = _selectors.GetActiveCommandDescriptorIndex();
             }
-            var i = 0;
+            var i = ActiveValue;
             if(_actives.ContainsKey(index))
             {
                 i = _actives[index];

@@ -36,11 +36,11 @@ namespace BridgeApp.BLE.IR.ControlElements
         {
             get
             { 
-                return _commandDescriptors[_selectors?.GetActiveCommandDescriptorIndex() ?? 0].range.def;
+                return CommandDescriptor().range.def;
             }
             set 
             {
-                _commandDescriptors[_selectors?.GetActiveCommandDescriptorIndex() ?? 0].range.def = value;
+                CommandDescriptor().range.def = value;
             }
         }
 

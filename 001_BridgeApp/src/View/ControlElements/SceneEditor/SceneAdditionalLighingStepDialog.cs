@@ -25,7 +25,7 @@ namespace BridgeApp.View.ControlElements.SceneEditor
         private Label lightPowerValueLabel;
         private Slider lightPowerSlider;
         /// <summary>
-        /// Last power written to _input. A slider event that lands on the same whole number, such
+        /// Last power written to _input or loaded into the slider. A slider event that lands on the same whole number, such
         /// as the second event raised by rounding, makes no extra setLightPower call.
         /// </summary>
         private int lastLightPowerValue = 0;
@@ -117,6 +117,7 @@ namespace BridgeApp.View.ControlElements.SceneEditor
             {
                 lightPowerSlider.Value = _input.getLightPowerValue(daliChannel.SelectedIndex);
                 lightPowerValueLabel.Text = lightPowerSlider.Value + " %";
+                lastLightPowerValue = (int)lightPowerSlider.Value;
             }
         }
 
@@ -143,7 +144,10 @@ namespace BridgeApp.View.ControlElements.SceneEditor
         {
             // The picker index, not the item's Value, is stored, and getMode later hands it back
             // to UpdateContent. For the controllable mode, the slider's current power is stored as
-            // well, so the channel has a level at once.
+            // well, so the channel has a level at once. A change made by UpdateContent to show
+            // another channel's stored mode stores nothing.
+            if (_input.getMode(daliChannel.SelectedIndex) == modeSelection.SelectedIndex)
+                return;
             _input.setMode(daliChannel.SelectedIndex, modeSelection.SelectedIndex);
             if(((TranslateRemoteKeyValuePair<string, int>)modeSelection.SelectedItem).Value == _input.ControllableMode)
             {

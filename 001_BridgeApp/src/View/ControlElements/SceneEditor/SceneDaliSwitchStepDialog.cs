@@ -137,7 +137,10 @@ namespace BridgeApp.View.ControlElements.SceneEditor
         private void updateMode()
         {
             // Stores the picker index that getMode returns later. For the controllable mode, the
-            // switch's current state is stored too, so the channel has a state right away.
+            // switch's current state is stored too, so the channel has a state right away. A change
+            // made by UpdateContent to show another channel's stored mode stores nothing.
+            if (_input.getMode(switchChannel.SelectedIndex) == modeSelection.SelectedIndex)
+                return;
             _input.setMode(switchChannel.SelectedIndex, modeSelection.SelectedIndex);
             if (((TranslateRemoteKeyValuePair<string, int>)modeSelection.SelectedItem).Value == _input.ControllableMode)
             {

@@ -29,7 +29,7 @@ namespace BridgeApp.View.ControlElements.SceneEditor
         private Slider lightPowerSlider;
         private Slider cctSlider;
         /// <summary>
-        /// Last power and CCT values written to _input; repeats of the same whole value, such as
+        /// Last power and CCT values written to _input (the power also as loaded); repeats of the same whole value, such as
         /// the extra event raised by rounding, are not stored again. lastCCTValue starts at 0,
         /// below the slider minimum of 27, so the first whole CCT value is always stored.
         /// </summary>
@@ -152,6 +152,7 @@ namespace BridgeApp.View.ControlElements.SceneEditor
             {
                 lightPowerSlider.Value = _input.getLightPowerValue(channelSelection.SelectedIndex);
                 lightPowerValueLabel.Text = lightPowerSlider.Value + " %";
+                lastLightPowerValue = (int)lightPowerSlider.Value;
             }
 
             // This tests cctContainer's own flag, which follows HasCCT only, so the stored CCT is
@@ -199,7 +200,10 @@ namespace BridgeApp.View.ControlElements.SceneEditor
         {
             // Stores the picker index, which getMode hands back later. For the controllable mode,
             // the current power, and the CCT where supported, are stored with it so the channel
-            // has values at once.
+            // has values at once. A change made by UpdateContent to show another channel's stored
+            // mode stores nothing.
+            if (_input.getMode(channelSelection.SelectedIndex) == modeSelection.SelectedIndex)
+                return;
             _input.setMode(channelSelection.SelectedIndex, modeSelection.SelectedIndex);
             if (((TranslateRemoteKeyValuePair<string, int>)modeSelection.SelectedItem).Value == _input.ControllableMode)
             {

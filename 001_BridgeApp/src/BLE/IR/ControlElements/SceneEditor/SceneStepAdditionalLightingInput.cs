@@ -127,14 +127,14 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
         public void LoadScene(int scene)
         {
 
-            _lightPowerValues = (_lightPowerSceneValues.ContainsKey(scene)) ? _lightPowerSceneValues[scene] : new Dictionary<int, int>();
-            _modeValues = (_modeSceneValues.ContainsKey(scene)) ? _modeSceneValues[scene] : new Dictionary<int, int> { { 0, 3 }, { 1, 3 }, { 2, 3 }, { 3, 3 } };
+            _lightPowerValues = (_lightPowerSceneValues.ContainsKey(scene)) ? new Dictionary<int, int>(_lightPowerSceneValues[scene]) : new Dictionary<int, int>();
+            _modeValues = (_modeSceneValues.ContainsKey(scene)) ? new Dictionary<int, int>(_modeSceneValues[scene]) : new Dictionary<int, int> { { 0, 3 }, { 1, 3 }, { 2, 3 }, { 3, 3 } };
         }
 
         public void StoreScene(int scene)
         {
-            _lightPowerSceneValues[scene] = _lightPowerValues;
-            _modeSceneValues[scene] = _modeValues;
+            _lightPowerSceneValues[scene] = new Dictionary<int, int>(_lightPowerValues);
+            _modeSceneValues[scene] = new Dictionary<int, int>(_modeValues);
         }
 
         public List<KeyValuePair<int, string>> GetChannelSummaries()

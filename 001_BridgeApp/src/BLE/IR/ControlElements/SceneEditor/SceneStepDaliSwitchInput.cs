@@ -91,8 +91,8 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
 
         public void LoadScene(int scene)
         {
-            _stateValues = _stateSceneValues.ContainsKey(scene) ? _stateSceneValues[scene] : new Dictionary<int, bool>();
-            _modeValues = _modeSceneValues.ContainsKey(scene) ? _modeSceneValues[scene] : new Dictionary<int, int>() {
+            _stateValues = _stateSceneValues.ContainsKey(scene) ? new Dictionary<int, bool>(_stateSceneValues[scene]) : new Dictionary<int, bool>();
+            _modeValues = _modeSceneValues.ContainsKey(scene) ? new Dictionary<int, int>(_modeSceneValues[scene]) : new Dictionary<int, int>() {
                 { 0, 2 },
                 { 1, 2 },
                 { 2, 2 },
@@ -102,8 +102,8 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
 
         public void StoreScene(int scene)
         {
-            _stateSceneValues[scene] = _stateValues;
-            _modeSceneValues[scene] = _modeValues;
+            _stateSceneValues[scene] = new Dictionary<int, bool>(_stateValues);
+            _modeSceneValues[scene] = new Dictionary<int, int>(_modeValues);
         }
 
         public List<KeyValuePair<int, string>> GetChannelSummaries()

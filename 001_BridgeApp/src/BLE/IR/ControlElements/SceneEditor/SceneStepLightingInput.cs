@@ -182,9 +182,9 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
 
         public void LoadScene(int scene)
         {
-            _lightPowerValues = _lightPowerSceneValues.ContainsKey(scene) ? _lightPowerSceneValues[scene] : new Dictionary<int, int>();
-            _cctValueValues = _cctValueSceneValues.ContainsKey(scene) ? _cctValueSceneValues[scene] : new Dictionary<int, int>();
-            _modeValues = _modeSceneValues.ContainsKey(scene) ? _modeSceneValues[scene] : new Dictionary<int, int>() {
+            _lightPowerValues = _lightPowerSceneValues.ContainsKey(scene) ? new Dictionary<int, int>(_lightPowerSceneValues[scene]) : new Dictionary<int, int>();
+            _cctValueValues = _cctValueSceneValues.ContainsKey(scene) ? new Dictionary<int, int>(_cctValueSceneValues[scene]) : new Dictionary<int, int>();
+            _modeValues = _modeSceneValues.ContainsKey(scene) ? new Dictionary<int, int>(_modeSceneValues[scene]) : new Dictionary<int, int>() {
                 { 0, 2 },
                 { 1, 2 },
                 { 2, 2 },
@@ -194,9 +194,9 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
 
         public void StoreScene(int scene)
         {
-            _lightPowerSceneValues[scene] = _lightPowerValues;
-            _cctValueSceneValues[scene] = _cctValueValues;
-            _modeSceneValues[scene] = _modeValues;
+            _lightPowerSceneValues[scene] = new Dictionary<int, int>(_lightPowerValues);
+            _cctValueSceneValues[scene] = new Dictionary<int, int>(_cctValueValues);
+            _modeSceneValues[scene] = new Dictionary<int, int>(_modeValues);
         }
 
         public async void OnLightPowerChange()
