@@ -37,6 +37,13 @@ namespace BridgeApp.Tests
 		public static ScreenItem Nth(Screen screen, string kind, int index = 0) =>
 			screen.Render().Where(i => i.Kind == kind).ElementAt(index);
 
+		/// <summary>A tapped bridge row connects once the list page's scan has stopped.</summary>
+		public static void WaitForBridge(Screen screen)
+		{
+			for (var i = 0; i < 100 && BridgeApp.BLE.BLEManager.GetInstance().bridge == null; i++)
+				screen.Settle(100);
+		}
+
 		/// <summary>Lets the app settle until the page of type T is on top.</summary>
 		public static void WaitForPage<T>(Screen screen)
 		{

@@ -137,8 +137,17 @@ namespace BridgeApp.Tests
 			scene.assignToSummary();
 			scene.updateAfterLoad();
 			((SceneStepSelectionInput)scene.step1).SelectedScene = 5;
+			var lighting = (SceneStepLightingInput)scene.step2;
+			lighting.setMode(0, 1);
 			scene.SaveScene();
 			Assert.Equal(5, typeof(SceneStepSummaryInput).GetField("_selectedScene", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene.step5));
+
+			// a second scene stored after it keeps its own values, and scene 5 its own
+			((SceneStepSelectionInput)scene.step1).SelectedScene = 6;
+			lighting.setMode(0, 2);
+			scene.SaveScene();
+			lighting.LoadScene(5);
+			Assert.Equal(1, lighting.getMode(0));
 		}
 
 		[Fact]

@@ -38,6 +38,8 @@ namespace BridgeApp.Tests
 			screen.Tap(Strings.NoConnection);
 			screen.WaitFor("Bridge-4A21", 20000);
 			screen.Tap("Bridge-4A21");
+			WaitForBridge(screen);
+			screen.Settle();
 			if (screen.Find(Strings.UPDATE_REFUSE) != null)
 				screen.Tap(Strings.UPDATE_REFUSE);
 			Assert.NotNull(BLEManager.GetInstance().bridge);
@@ -242,6 +244,11 @@ namespace BridgeApp.Tests
 			Assert.Equal(Strings.DelayTitle, screen.Dialog?.Title);
 			Assert.Contains(Strings.Seconds, screen.Dialog.Message);
 			screen.Tap(Strings.OK);
+
+			// opened again, the dialog keeps the channel chosen before
+			Row(screen, "LIGHT_ON_OFF");
+			Assert.Equal(Channel(2), Nth(screen, "picker").Text);
+			screen.Tap(Strings.Cancel);
 		}
 
 		[Fact]
@@ -382,6 +389,12 @@ namespace BridgeApp.Tests
 				screen.Tap(Strings.NEXT);
 				screen.Type(Nth(screen, "picker", 1).Number, RemoteStrings.MAPPING_OVERRIDE);
 				screen.Type(Nth(screen, "slider").Number, "40");
+				// channel 2 set too, channel 3 (another mode) shown, then channel 1 again: each keeps its power
+				screen.Type(Nth(screen, "picker", 0).Number, Channel(2));
+				screen.Type(Nth(screen, "picker", 1).Number, RemoteStrings.MAPPING_OVERRIDE);
+				screen.Type(Nth(screen, "slider").Number, "70");
+				screen.Type(Nth(screen, "picker", 0).Number, Channel(3));
+				screen.Type(Nth(screen, "picker", 0).Number, Channel(1));
 				screen.Tap(Strings.NEXT);
 				screen.Type(Nth(screen, "picker", 1).Number, RemoteStrings.MAPPING_OVERRIDE);
 				screen.Type(Nth(screen, "slider").Number, "60");
@@ -390,12 +403,13 @@ namespace BridgeApp.Tests
 				screen.Tap(Nth(screen, "switch").Number);
 				screen.Tap(Strings.NEXT);
 				Assert.NotNull(screen.Find(SelectorStrings.CHANNEL + " 1: 40%"));
+				Assert.NotNull(screen.Find(SelectorStrings.CHANNEL + " 2: 70%"));
 				Assert.NotNull(screen.Find(SelectorStrings.DALI_CHANNEL + " 1: 60%, " + RemoteStrings.MAPPING_OVERRIDE));
 				Assert.NotNull(screen.Find(SelectorStrings.SWITCH_CHANNEL + " 1: " + RemoteStrings.COMMAND_ON + ", " + RemoteStrings.MAPPING_OVERRIDE));
 				screen.Tap(Strings.Save);
 			});
 			var expected = Locked(DaliIr, F(DaliIr, CommandIdentifier.SCENE_CALL, 0, 3), F(DaliIr, CommandIdentifier.CH1_LIGHT_INTENSITY, 0, 40),
-				F(DaliIr, CommandIdentifier.DALI_CH1_MAP, 0, 1), F(DaliIr, CommandIdentifier.LIGHT_VALUE, 1, 60), F(DaliIr, CommandIdentifier.DALI_CH2_MAP, 0, 1),
+				F(DaliIr, CommandIdentifier.DALI_CH1_MAP, 0, 1 | 1 << 2), F(DaliIr, CommandIdentifier.LIGHT_VALUE, 1, 60), F(DaliIr, CommandIdentifier.DALI_CH2_MAP, 0, 1),
 				F(DaliIr, CommandIdentifier.SWITCH_OFF, 0, 0), F(DaliIr, CommandIdentifier.SWITCH_ON, 0, 0), F(DaliIr, CommandIdentifier.MODE_SWITCH_CH1, 0, 1), F(DaliIr, CommandIdentifier.SCENE_SAVE, 0, 3));
 			Assert.Equal(expected, frames.Where(expected.Contains).Distinct());
 			Assert.Equal(expected.Last(), frames.Last());
@@ -422,10 +436,28 @@ namespace BridgeApp.Tests
 			Stored<ToggleInput>(placement, "LIGHT_ON_OFF");
 			ProjectParameterManager.Instance.handleCommand(device, slider);
 			Stored<IntValueSliderInput>(placement, "LIGHT_POWER");
+			var connected = (SelectorValueToggleInput)remote.GetControlElements()["DALI_SWITCH_CONNECTED"];
+			connected.Selector().SetActiveCommandDescriptor(1);
+			connected.IsActive = true;
+			ProjectParameterManager.Instance.handleCommand(device, connected);
+			Stored<SelectorValueToggleInput>(placement, "DALI_SWITCH_CONNECTED");
 			Ready();
 			screen.Tap("ic_arrow_right_white.svg");
-			Assert.Equal(Locked(DaliIr, F(DaliIr, CommandIdentifier.CHANNEL_1, 2), F(DaliIr, CommandIdentifier.CH2_ON), F(DaliIr, CommandIdentifier.CHANNEL_1, 1), F(DaliIr, CommandIdentifier.CH1_LIGHT_INTENSITY, 0, 30)),
+			Assert.Equal(Locked(DaliIr, F(DaliIr, CommandIdentifier.CHANNEL_1, 2), F(DaliIr, CommandIdentifier.CH2_ON), F(DaliIr, CommandIdentifier.CHANNEL_1, 1), F(DaliIr, CommandIdentifier.CH1_LIGHT_INTENSITY, 0, 30),
+				F(DaliIr, CommandIdentifier.CHANNEL_1, 6), F(DaliIr, CommandIdentifier.SWITCH_ENABLE)),
 				Frames(screen, DaliIr, () => screen.Tap(Strings.Sync)));
+
+			// a product no remote supports has nothing to sync before its remote is picked
+			App.Home();
+			Place(screen, Unlisted);
+			Ready();
+			var mark = screen.Lines.Count;
+			screen.Tap("ic_arrow_right_white.svg");
+			screen.Tap(Strings.Sync);
+			System.Threading.Thread.Sleep(1500);
+			screen.Settle();
+			Assert.IsType<DeviceDetailPage>(screen.Page);
+			Assert.DoesNotContain(screen.Lines.Skip(mark), l => l.StartsWith("ir: "));
 		}
 
 		[Fact]
