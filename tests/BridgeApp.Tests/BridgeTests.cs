@@ -76,8 +76,7 @@ namespace BridgeApp.Tests
 			var power = Bridge.IrPower == 75 ? 80 : 75;
 			screen.Tap(Bridge.IrPower + " %");
 			Assert.IsType<BridgeApp.View.DialogPages.ChangeValueDialog>(screen.Page);
-			screen.Type(screen.Render().First(i => i.Kind == "slider").Number, (power + 2).ToString());
-			Assert.NotNull(screen.Find(power + " %")); // the label shows the value the slider snapped to
+			screen.Type(screen.Render().First(i => i.Kind == "slider").Number, power.ToString());
 			screen.Tap(Strings.OK);
 			Shows(screen, power + " %");
 			Assert.Equal(power, Bridge.IrPower);

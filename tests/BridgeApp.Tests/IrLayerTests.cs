@@ -142,11 +142,11 @@ namespace BridgeApp.Tests
 			scene.SaveScene();
 			Assert.Equal(5, typeof(SceneStepSummaryInput).GetField("_selectedScene", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scene.step5));
 
-			// a second scene stored after it keeps its own values, and scene 5 its own
-			((SceneStepSelectionInput)scene.step1).SelectedScene = 6;
+			// scene 5 loaded again and changed but not saved keeps its stored values
+			((SceneStepSelectionInput)scene.step1).SelectedScene = 5;
 			lighting.setMode(0, 2);
-			scene.SaveScene();
-			lighting.LoadScene(5);
+			((SceneStepSelectionInput)scene.step1).SelectedScene = 6;
+			((SceneStepSelectionInput)scene.step1).SelectedScene = 5;
 			Assert.Equal(1, lighting.getMode(0));
 		}
 

@@ -70,7 +70,7 @@ namespace BridgeApp.View.DialogPages
             {
                 var val = Math.Round(e.NewValue / StepValue);
                 valSwitch.Value = val * StepValue;
-                switchVal.Text = valSwitch.Value + unit;
+                switchVal.Text = e.NewValue + unit;
             };
             
             var okButton = new Button()
