@@ -124,14 +124,17 @@ namespace BridgeApp.View.Pages
         }
 
         private bool isFiltering = false;
+        // The text typed last; a filter that ran for an older text runs again for it.
+        private string filterText;
         private void OnFilter(object sender, TextChangedEventArgs e)
         {
+            filterText = e.NewTextValue;
             Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
             {
                 if (!isFiltering)
                 {
                     isFiltering = true;
-                    if (e.NewTextValue.Length < 2)
+                    if ((e.NewTextValue?.Length ?? 0) < 2)
                     {
                         _devices.Clear();
                         List<Device> list = (await connector.Connection.Table<Device>().ToListAsync());
@@ -148,6 +151,8 @@ namespace BridgeApp.View.Pages
                         _devices.AddRange(list);
                     }
                     isFiltering = false;
+                    if (filterText != e.NewTextValue)
+                        OnFilter(sender, new TextChangedEventArgs(e.NewTextValue, filterText));
                 }
             });
         }
