@@ -1,6 +1,6 @@
 /*
  * Builds list rows for name/value attributes. Read mode stacks a bold name above a wrapping value
- * label whose text has markup tags removed on every change. Edit mode shows only an Entry bound to
+ * label whose text has markup tags removed whenever a text is set. Edit mode shows only an Entry bound to
  * the value, with the name as its placeholder.
  */
 using System;
