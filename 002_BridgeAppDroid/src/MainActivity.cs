@@ -30,7 +30,7 @@ namespace BridgeApp.Droid
             //This is used for Image caching
             Xamarin.Essentials.Platform.Init(this, bundle);
             FFImageLoading.Forms.Droid.CachedImageRenderer.Init();
-            var c = new FFImageLoading.Config.Configuration
+            var config = new FFImageLoading.Config.Configuration
             {
                 VerboseLogging = false,
                 VerbosePerformanceLogging = false,
@@ -38,7 +38,7 @@ namespace BridgeApp.Droid
                 VerboseLoadingCancelledLogging = false,
                 Logger = new CustomLogger()
             };
-            FFImageLoading.ImageService.Instance.Initialize(c);
+            FFImageLoading.ImageService.Instance.Initialize(config);
 
             DisplayMetrics displayMetrics = new DisplayMetrics();
             WindowManager.DefaultDisplay.GetMetrics(displayMetrics);

@@ -48,11 +48,11 @@ namespace BridgeApp.Droid.Service
 		{
 			await adapter.ScanForBroadcasts(new ScanFilter().SetIgnoreRepeatBroadcasts(false), p =>
 			{
-				Model.Bridge c = new Model.Bridge();
-				c.mac = ToMac(p.Address);
-				c.name = p.Advertisement.DeviceName;
-				c.guid = p.DeviceId.ToString();
-				_callback?.OnDiscovered(c);
+				Model.Bridge bridge = new Model.Bridge();
+				bridge.mac = ToMac(p.Address);
+				bridge.name = p.Advertisement.DeviceName;
+				bridge.guid = p.DeviceId.ToString();
+				_callback?.OnDiscovered(bridge);
 			}, token);
 			return true;
 		}
@@ -237,9 +237,9 @@ namespace BridgeApp.Droid.Service
 			return result;
 		}
 
-		public async void HandleByAddress(ConnectionProgress c)
+		public async void HandleByAddress(ConnectionProgress progress)
 		{
-			if (c == ConnectionProgress.NotConnected)
+			if (progress == ConnectionProgress.NotConnected)
 			{
 				_callback.OnDisconnected();
 			}
@@ -253,11 +253,11 @@ namespace BridgeApp.Droid.Service
 				{
 					refreshDeviceCache();
 					await Task.Delay(1000);
-					Model.Bridge c = new Model.Bridge();
-					c.mac = ToMac(connection.GattServer.Address);
-					c.name = connection.GattServer.Advertisement.DeviceName;
-					c.guid = connection.GattServer.DeviceId.ToString();
-					_callback.OnConnected(c);
+					Model.Bridge bridge = new Model.Bridge();
+					bridge.mac = ToMac(connection.GattServer.Address);
+					bridge.name = connection.GattServer.Advertisement.DeviceName;
+					bridge.guid = connection.GattServer.DeviceId.ToString();
+					_callback.OnConnected(bridge);
 					connection.GattServer.Subscribe(this);
 				}
 				else
@@ -276,19 +276,17 @@ namespace BridgeApp.Droid.Service
 			IEnumerable<BluetoothDevice> devices = btManager.GetConnectedDevices(Android.Bluetooth.ProfileType.Gatt);
 			foreach (var device in devices)
 			{
-				var btDevice = (BluetoothDevice)device;
-
-				var gatt = btDevice.ConnectGatt(global::Android.App.Application.Context, false, connectCallback);
+				var gatt = device.ConnectGatt(global::Android.App.Application.Context, false, connectCallback);
 
 
-				var localMethod = gatt.Class.GetMethod("refresh", null);
-				if (localMethod != null)
+				var refreshMethod = gatt.Class.GetMethod("refresh", null);
+				if (refreshMethod != null)
 				{
 					try
 					{
-						localMethod.Invoke(gatt, null);
+						refreshMethod.Invoke(gatt, null);
 					}
-					catch (Exception localException)
+					catch (Exception)
 					{
 					}
 				}
@@ -318,9 +316,9 @@ namespace BridgeApp.Droid.Service
 				await connection.GattServer?.Disconnect();
 			}
 
-			connection = await adapter.ConnectToDevice(device, TimeSpan.FromSeconds(50), c =>
+			connection = await adapter.ConnectToDevice(device, TimeSpan.FromSeconds(50), progress =>
 			{
-				if (c == ConnectionProgress.Connected)
+				if (progress == ConnectionProgress.Connected)
 				{
 					refreshDeviceCache();
 					Model.Bridge bridge = new Model.Bridge();
@@ -329,7 +327,7 @@ namespace BridgeApp.Droid.Service
 					bridge.guid = device.DeviceId.ToString();
 					_callback.OnConnected(bridge);
 				}
-				else if (c == ConnectionProgress.NotConnected)
+				else if (progress == ConnectionProgress.NotConnected)
 				{
 					_callback.OnDisconnected();
 				}
@@ -399,11 +397,11 @@ namespace BridgeApp.Droid.Service
 				{
 					connecting = true;
 					cts.Cancel();
-					Model.Bridge c = new Model.Bridge();
-					c.mac = ToMac(p.Address);
-					c.name = p.Advertisement.DeviceName;
-					c.guid = p.DeviceId.ToString();
-					ConnectByAddress(c.guid);
+					Model.Bridge bridge = new Model.Bridge();
+					bridge.mac = ToMac(p.Address);
+					bridge.name = p.Advertisement.DeviceName;
+					bridge.guid = p.DeviceId.ToString();
+					ConnectByAddress(bridge.guid);
 				}
 			}, cts.Token);
 			return true;

@@ -15,20 +15,20 @@ namespace BridgeApp.Droid.Service {
 		const string exports = "/OBDAVO-Control_Exports/";
 		public void OpenPdfFileByName(string filename) {
 			try {
-				var documentUri = new Java.IO.File(documents + exports + filename);
+				var documentFile = new Java.IO.File(documents + exports + filename);
 
 				var mimeType = "application/pdf";
-				Android.Net.Uri fileProvider;
+				Android.Net.Uri documentUri;
 				var intent = new Intent(Intent.ActionView);
 				intent.SetFlags(ActivityFlags.NewDocument | ActivityFlags.NewTask);
 				if ((int)Build.VERSION.SdkInt < 24) {
-					fileProvider = Android.Net.Uri.FromFile(documentUri);
+					documentUri = Android.Net.Uri.FromFile(documentFile);
 				} else {
-					fileProvider = FileProvider.GetUriForFile(
-						Android.App.Application.Context, Android.App.Application.Context.PackageName + ".fileprovider", documentUri);
+					documentUri = FileProvider.GetUriForFile(
+						Android.App.Application.Context, Android.App.Application.Context.PackageName + ".fileprovider", documentFile);
 					intent.AddFlags(ActivityFlags.GrantReadUriPermission | ActivityFlags.GrantWriteUriPermission);
 				}
-				intent.SetDataAndType(fileProvider, mimeType);
+				intent.SetDataAndType(documentUri, mimeType);
 
 				Android.App.Application.Context.StartActivity(intent);
 			} catch (Exception e) {
