@@ -147,8 +147,8 @@ namespace BridgeApp.BLE
             // OTA counts as unlocked when this characteristic is present under this service; the
             // characteristic's value is not read.
             return await _service.CheckIfCharacteristicAvailable(
-                                    "1d14d6ee-fd63-4fa1-bfa4-8f47b42119f0",
-                                    "984227f3-34fc-4045-a5d0-2c581f81a153"
+                                    BLEConstants.BT_OTA_SERVICE,
+                                    BLEConstants.BT_OTA_DATA
                                         );
         }
 
@@ -232,8 +232,7 @@ namespace BridgeApp.BLE
             {
                 // The BinaryToDecimal result is turned into text, parsed in base 10 and then cast
                 // to a byte.
-                var n = Convert.ToInt32(IRManager.BinaryToDecimal(code.Skip((i - 1)*8).Take(8).ToArray()).ToString(), 10);
-                sequence[i] = (byte)n;
+                sequence[i] = (byte)Convert.ToInt32(IRManager.BinaryToDecimal(code.Skip((i - 1)*8).Take(8).ToArray()).ToString(), 10);
             }
             return sequence;
         }

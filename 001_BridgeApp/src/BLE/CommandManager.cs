@@ -127,9 +127,9 @@ namespace BridgeApp.BLE
         /// <summary>
         /// Sends the descriptor's code with value as 16 bits big-endian.
         /// </summary>
-        public async Task SendValueCommand(IRemoteControls remote, CommandDescriptor d, int value)
+        public async Task SendValueCommand(IRemoteControls remote, CommandDescriptor descriptor, int value)
         {
-            await SendCode(remote, d.code, IRManager.DecimalToBinary(value, 16));
+            await SendCode(remote, descriptor.code, IRManager.DecimalToBinary(value, 16));
         }
 
         /// <summary>

@@ -262,15 +262,15 @@ namespace BridgeApp.View.Pages
             byte code = descriptor.code[0];
             if (code == 22)
             {
-                string writeUUID = BLEConstants.GetCustomUUID(0);
-                string selectedUUID = BLEConstants.GetCustomUUID(4097);
+                string serviceUUID = BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM);
+                string characteristicsUUID = BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_INPUT);
                 byte[] command = new byte[]
                 {
                     22, 1, (byte) (value & 0xFF)
                 };
                 try
                 {
-                    await _bleManager.SendCustomBridgeCommand(writeUUID, selectedUUID, command);
+                    await _bleManager.SendCustomBridgeCommand(serviceUUID, characteristicsUUID, command);
                 }
                 catch
                 {
@@ -314,7 +314,7 @@ namespace BridgeApp.View.Pages
                 try
                 {
                     await App.updateBridgeValues.WaitAsync();
-                    var task = await Task.WhenAny(
+                    await Task.WhenAny(
                         updateBatteryStatus(),
                         Task.Delay(TASK_TIMEOUT)
                     );
@@ -334,11 +334,10 @@ namespace BridgeApp.View.Pages
             irPowerLevel = new byte[] { };
             try
             {
-                await _bleManager.SendReadCommand(BLEConstants.GetCustomUUID(0),
-                    BLEConstants.GetCustomUUID(4097), 22);
-                byte[] irLevel = await _bleManager.ReadValues(BLEConstants.GetCustomUUID(0),
-                    BLEConstants.GetCustomUUID(4098));
-                irPowerLevel = irLevel;
+                await _bleManager.SendReadCommand(BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM),
+                    BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_INPUT), 22);
+                irPowerLevel = await _bleManager.ReadValues(BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM),
+                    BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_OUTPUT));
             }
             finally
             {
@@ -359,10 +358,10 @@ namespace BridgeApp.View.Pages
             byte[] batteryLevel = new byte[] { };
             try
             {
-                await _bleManager.SendReadCommand(BLEConstants.GetCustomUUID(0),
-                BLEConstants.GetCustomUUID(4097), 48);
-                batteryLevel = await _bleManager.ReadValues(BLEConstants.GetCustomUUID(0),
-                    BLEConstants.GetCustomUUID(4098));
+                await _bleManager.SendReadCommand(BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM),
+                BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_INPUT), 48);
+                batteryLevel = await _bleManager.ReadValues(BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM),
+                    BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_OUTPUT));
             }
             catch (Exception e)
             {
@@ -476,15 +475,15 @@ namespace BridgeApp.View.Pages
             if (!string.IsNullOrWhiteSpace(name))
             {
                 string nameToSend = name.Length > 18 ? name.Substring(0, 18) : name;
-                string writeUUID = BLEConstants.GetCustomUUID(0);
-                string selectedUUID = BLEConstants.GetCustomUUID(4097);
+                string serviceUUID = BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM);
+                string characteristicsUUID = BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_INPUT);
                 byte[] command = new byte[1 + 16 + 1];
                 command[0] = 90;
                 byte[] nameBytes = Encoding.UTF8.GetBytes(nameToSend.ToCharArray());
                 Array.Copy(nameBytes, 0, command, 1, Math.Min(nameBytes.Length, 16));
                 try
                 {
-                    await _bleManager.SendCustomBridgeCommand(writeUUID, selectedUUID, command);
+                    await _bleManager.SendCustomBridgeCommand(serviceUUID, characteristicsUUID, command);
                 }
                 finally
                 {

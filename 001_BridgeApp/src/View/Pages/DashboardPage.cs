@@ -149,9 +149,7 @@ namespace BridgeApp.View.Pages
                 }
             };
 
-            var outerLayout = WrapInViewContainer(content, true);
-
-            Content = outerLayout;
+            Content = WrapInViewContainer(content, true);
 
         }
 
@@ -192,8 +190,8 @@ namespace BridgeApp.View.Pages
 
             _bridgeItem.SetOnTapListener(new OnTapListener(() =>
             {
-                var connectedBridge = _bleManager.bridge != null ? GetInstance(typeof(BridgePreferencePage)) : GetInstance(typeof(BridgeListPage));
-                _navigationListener.ChangePage(connectedBridge);
+                var nextPage = _bleManager.bridge != null ? GetInstance(typeof(BridgePreferencePage)) : GetInstance(typeof(BridgeListPage));
+                _navigationListener.ChangePage(nextPage);
             }));
         }
 

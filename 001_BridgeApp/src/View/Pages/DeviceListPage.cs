@@ -238,7 +238,7 @@ namespace BridgeApp.View.Pages
             long id = (cell as ViewCell)?.BindingContext is Device device
                 ? device.id
                 : -1;
-            string definition = (cell as ViewCell)?.BindingContext is Device deviceCell
+            string name = (cell as ViewCell)?.BindingContext is Device deviceCell
                 ? deviceCell.name
                 : string.Empty;
             if (id < 0 || PopupNavigation.Instance.PopupStack.Count > 0)
@@ -247,16 +247,16 @@ namespace BridgeApp.View.Pages
             }
             lock (_navigationListener)
             {
-                var s = definition + Strings.ProductDeleteQuestion;
+                var question = name + Strings.ProductDeleteQuestion;
                 if (Strings.ProductDeleteQuestion.Contains("[product]")) {
-                    s = Strings.ProductDeleteQuestion.Replace("[product]", definition);
+                    question = Strings.ProductDeleteQuestion.Replace("[product]", name);
                 }
-                _navigationListener.DisplayModalDialog(new OkCancelDialog(s, async () =>
+                _navigationListener.DisplayModalDialog(new OkCancelDialog(question, async () =>
                 {
                     await connector.Connection.DeleteAsync<Device>(id);
                     await RefreshList(true);
                     await PopupNavigation.Instance.PopAsync();
-                    _notificationService.ShortAlert(definition + Strings.ProductDeleted);
+                    _notificationService.ShortAlert(name + Strings.ProductDeleted);
                 }, async () =>
                 {
                     await PopupNavigation.Instance.PopAsync();

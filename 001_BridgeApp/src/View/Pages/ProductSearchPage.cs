@@ -69,7 +69,7 @@ namespace BridgeApp.View.Pages
                 Text = Strings.ProductName + ":"
             };
 
-            Label commonLabel = new Label()
+            Label orderNumberLabel = new Label()
             {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -80,12 +80,12 @@ namespace BridgeApp.View.Pages
                 Text = Strings.ProductOrderNumber + ":"
             };
 
-            StackLayout px = new StackLayout()
+            StackLayout labelStack = new StackLayout()
             {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Margin = new Thickness(4, 0, 4, 0),
-                Children = { productLabel, commonLabel }
+                Children = { productLabel, orderNumberLabel }
             };
             ScrollViewEnabled = false;
             Frame frame = new Frame()

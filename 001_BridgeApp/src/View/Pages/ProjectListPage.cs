@@ -166,8 +166,7 @@ namespace BridgeApp.View.Pages
 
             _fab.SetOnTapListener(new OnTapListener(async () =>
             {
-                var bWasCreated = await CreateProject();
-                if (bWasCreated)
+                if (await CreateProject())
                 {
                     lock (_navigationListener)
                     {

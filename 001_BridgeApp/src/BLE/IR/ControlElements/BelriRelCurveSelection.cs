@@ -75,21 +75,21 @@ namespace BridgeApp.BLE.IR.ControlElements
         [JsonIgnore]
         public int commandValue { 
             get {
-                var v = 0;
+                var result = 0;
                 if(_locationMapping.ContainsKey(_continent) && _locationMapping[_continent].ContainsKey(_state) && _locationMapping[_continent][_state].ContainsKey(_city) && _locationMapping[_continent][_state][_city].ContainsKey(_curveMode))
                 {
-                    v = _locationMapping[_continent][_state][_city][_curveMode];
+                    result = _locationMapping[_continent][_state][_city][_curveMode];
                 }
                 if(_brightnessOff)
                 {
-                    v |= 64;
+                    result |= 64;
                 }
 
                 if (_cctOff)
                 {
-                    v |= 128;
+                    result |= 128;
                 }
-                return v;
+                return result;
             } 
         }
     }

@@ -72,10 +72,10 @@ namespace BridgeApp.BLE.IR.ControlElements
                         {
                             if (_selectors != null)
                             {
-                                var i = _selectors.GetActiveCommandDescriptorIndex();
-                                if (i < _defaultIndexes.Count)
+                                var index = _selectors.GetActiveCommandDescriptorIndex();
+                                if (index < _defaultIndexes.Count)
                                 {
-                                    return _defaultIndexes[i];
+                                    return _defaultIndexes[index];
                                 }
                                 else
                                 {
@@ -125,13 +125,13 @@ namespace BridgeApp.BLE.IR.ControlElements
             {
                 index = _selectors.GetActiveCommandDescriptorIndex();
             }
-            var i = ActiveValue;
+            var value = ActiveValue;
             if(_actives.ContainsKey(index))
             {
-                i = _actives[index];
+                value = _actives[index];
             }
 
-            _commandDescriptors[index].Item1.range.def = i;
+            _commandDescriptors[index].Item1.range.def = value;
             return _commandDescriptors[index].Item1;
         }
 

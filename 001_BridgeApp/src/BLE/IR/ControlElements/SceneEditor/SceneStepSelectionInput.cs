@@ -52,9 +52,9 @@ namespace BridgeApp.BLE.IR.ControlElements.SceneEditor
             await Task.Delay(_remote.DelayCommandFinishShort);
         }
 
-        public string GetSceneName(int channel)
+        public string GetSceneName(int scene)
         {
-            return sceneNames.ContainsKey(channel) ? sceneNames[channel] : "";
+            return sceneNames.ContainsKey(scene) ? sceneNames[scene] : "";
         }
         public void LoadScene(int scene)
         {
