@@ -61,8 +61,8 @@ namespace BridgeApp.View.Pages
         {
             if (!_updatingDateTime && !isUpdating())
             {
-                var servUUID = BLEConstants.GetCustomUUID(0x0000);
-                var charUUID = BLEConstants.GetCustomUUID(0x1001);
+                var servUUID = BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM);
+                var charUUID = BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_INPUT);
 
                 Byte[] code = {
                     0x1A,
@@ -79,8 +79,7 @@ namespace BridgeApp.View.Pages
                 {
                     await _bleSending.WaitAsync();
                     Task cwTask = _bleManager.SendCustomBridgeCommand(servUUID, charUUID, code);
-                    Task delayTask1 = await Task.WhenAny(cwTask, Task.Delay(TASK_TIMEOUT));
-                    Task cawTask = cwTask;
+                    Task delayTask = await Task.WhenAny(cwTask, Task.Delay(TASK_TIMEOUT));
                 }
                 finally
                 {
@@ -93,9 +92,9 @@ namespace BridgeApp.View.Pages
         {
             if (!isUpdating())
             {
-                var servUUID = BLEConstants.GetCustomUUID(0x0000);
-                var charUUID = BLEConstants.GetCustomUUID(0x1001);
-                var outputUUID = BLEConstants.GetCustomUUID(0x1002);
+                var servUUID = BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM);
+                var charUUID = BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_INPUT);
+                var outputUUID = BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_OUTPUT);
 
                 Byte[] code = { 0x1A };
 
@@ -104,20 +103,18 @@ namespace BridgeApp.View.Pages
                     await _bleSending.WaitAsync();
                     _updatingDateTime = true;
                     Task cwTask = _bleManager.SendCustomBridgeCommand(servUUID, charUUID, code);
-                    Task delayTask1 = await Task.WhenAny(cwTask, Task.Delay(TASK_TIMEOUT));
-                    Task cawTask = cwTask;
+                    Task delayTask = await Task.WhenAny(cwTask, Task.Delay(TASK_TIMEOUT));
 
                     await Task.Delay(100);
 
-                    Task<byte[]> cwTask2 = _bleManager.ReadValues(servUUID, outputUUID);
-                    byte[] b = await cwTask2;
-                    if (b.Length >= 8)
+                    byte[] response = await _bleManager.ReadValues(servUUID, outputUUID);
+                    if (response.Length >= 8)
                     {
-                        DateTime d = new DateTime(b[2] + 2000, b[3], b[4]);
-                        TimeSpan t = new TimeSpan(b[5], b[6], b[7]);
+                        DateTime date = new DateTime(response[2] + 2000, response[3], response[4]);
+                        TimeSpan time = new TimeSpan(response[5], response[6], response[7]);
 
-                        _dateInput.Date = d;
-                        _timeInput.Time = t;
+                        _dateInput.Date = date;
+                        _timeInput.Time = time;
                     }
                 }
                 finally
@@ -191,8 +188,7 @@ namespace BridgeApp.View.Pages
             TapGestureRecognizer clicky = new TapGestureRecognizer();
             clicky.Tapped += (s, e) =>
             {
-                DateTime d = DateTime.Now;
-                sendDate(d);
+                sendDate(DateTime.Now);
             };
 
             _syncButton.GestureRecognizers.Add(clicky);
@@ -214,23 +210,21 @@ namespace BridgeApp.View.Pages
             };
             _keyBrightnessSlider.ValueChanged += async (s, e) =>
             {
-                double num = Math.Round(e.NewValue / 25);
-                _keyBrightnessSlider.Value = num * 25;
+                _keyBrightnessSlider.Value = Math.Round(e.NewValue / 25) * 25;
 
                 _keyBrightnessLabel.Text = _keyBrightnessSlider.Value + "%";
 
                 if ((e.NewValue % 25 == 0) && !isUpdating() && !_keyBrightnessUnknown)
                 {
-                    var servUUID = BLEConstants.GetCustomUUID(0x0000);
-                    var charUUID = BLEConstants.GetCustomUUID(0x1001);
+                    var servUUID = BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM);
+                    var charUUID = BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_INPUT);
                     Byte[] code = { 0x10, 0x01, (Byte)e.NewValue };
 
                     try
                     {
                         await _bleSending.WaitAsync();
                         Task cwTask = _bleManager.SendCustomBridgeCommand(servUUID, charUUID, code);
-                        Task delayTask1 = await Task.WhenAny(cwTask, Task.Delay(TASK_TIMEOUT));
-                        Task cawTask = cwTask;
+                        Task delayTask = await Task.WhenAny(cwTask, Task.Delay(TASK_TIMEOUT));
                     }
 
                     finally
@@ -900,8 +894,8 @@ namespace BridgeApp.View.Pages
             {
                 try
                 {
-                    await _bleManager.SendReadCommand(BLEConstants.GetCustomUUID(0x0000), BLEConstants.GetCustomUUID(0x1001), code);
-                    return await _bleManager.ReadValues(BLEConstants.GetCustomUUID(0x0000), BLEConstants.GetCustomUUID(0x1002));
+                    await _bleManager.SendReadCommand(BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM), BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_INPUT), code);
+                    return await _bleManager.ReadValues(BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM), BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_OUTPUT));
                 }
                 catch (Exception)
                 {

@@ -336,8 +336,8 @@ namespace BridgeApp.View.Pages
                 {
                     await _bleSending.WaitAsync();
                     await _bleManager.SendReadCommand(
-                        BLEConstants.GetCustomUUID(0u),
-                        BLEConstants.GetCustomUUID(4097u),
+                        BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM),
+                        BLEConstants.GetCustomUUID(BLEConstants.CHARACTERISTICS_SELDEREN_INPUT),
                         48);
                 }
                 finally
@@ -454,29 +454,29 @@ namespace BridgeApp.View.Pages
         /// <returns></returns>
         private string BuildDelayString()
         {
-            string s = "";
-            TimeSpan t = _commandManager.isReadyIn;
+            string delayMessage = "";
+            TimeSpan timeSpan = _commandManager.isReadyIn;
 
-            if (t.Hours > 0)
+            if (timeSpan.Hours > 0)
             {
-                s += t.Hours + " " + (t.Hours > 1 ? Strings.Hours : Strings.Hour);
+                delayMessage += timeSpan.Hours + " " + (timeSpan.Hours > 1 ? Strings.Hours : Strings.Hour);
             }
 
-            if (t.Minutes > 0)
+            if (timeSpan.Minutes > 0)
             {
-                s += t.Minutes + " " + (t.Minutes > 1 ? Strings.Minutes : Strings.Minute);
+                delayMessage += timeSpan.Minutes + " " + (timeSpan.Minutes > 1 ? Strings.Minutes : Strings.Minute);
             }
 
-            if (t.Seconds > 0)
+            if (timeSpan.Seconds > 0)
             {
-                s += t.Seconds + " " + (t.Seconds > 1 ? Strings.Seconds : Strings.Second);
+                delayMessage += timeSpan.Seconds + " " + (timeSpan.Seconds > 1 ? Strings.Seconds : Strings.Second);
             }
-            else if (s == "")
+            else if (delayMessage == "")
             {
-                s += 1 + " " + Strings.Second;
+                delayMessage += 1 + " " + Strings.Second;
             }
 
-            return string.Format(Strings.DelayMessage, s);
+            return string.Format(Strings.DelayMessage, delayMessage);
         }
 
         protected override void InitializeGestureCallbacks()

@@ -133,7 +133,7 @@ namespace BridgeApp.View.Pages
                 Editable = false
             };
 
-            StackLayout toggleBtn = new StackLayout
+            StackLayout documentToggleText = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -152,7 +152,7 @@ namespace BridgeApp.View.Pages
                 }
             };
 
-            StackLayout toggleText2 = new StackLayout
+            StackLayout lightProfileToggleText = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -171,7 +171,7 @@ namespace BridgeApp.View.Pages
                 }
             };
 
-            StackLayout toggleText3 = new StackLayout
+            StackLayout attributeListToggleText = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -190,7 +190,7 @@ namespace BridgeApp.View.Pages
                 }
             };
 
-            SvgCachedImage toggleIcon = new SvgCachedImage()
+            SvgCachedImage documentToggleIcon = new SvgCachedImage()
             {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.End,
@@ -199,7 +199,7 @@ namespace BridgeApp.View.Pages
                 WidthRequest = _resProvider.GetDimen(Dimensions.IconAccordion)
             };
 
-            SvgCachedImage toggleIcon2 = new SvgCachedImage()
+            SvgCachedImage lightProfileToggleIcon = new SvgCachedImage()
             {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.End,
@@ -208,7 +208,7 @@ namespace BridgeApp.View.Pages
                 WidthRequest = _resProvider.GetDimen(Dimensions.IconAccordion)
             };
 
-            SvgCachedImage toggleIcon3 = new SvgCachedImage()
+            SvgCachedImage attributeListToggleIcon = new SvgCachedImage()
             {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.End,
@@ -224,8 +224,8 @@ namespace BridgeApp.View.Pages
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(0, 4, 0, 4),
                 Children = {
-                    toggleBtn,
-                    toggleIcon
+                    documentToggleText,
+                    documentToggleIcon
                 }
             };
 
@@ -244,20 +244,20 @@ namespace BridgeApp.View.Pages
                     if (_contentContainer.IsVisible)
                     {
                         _contentContainer.IsVisible = false;
-                        toggleBtn.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
-                        toggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
+                        documentToggleText.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
+                        documentToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
                     }
                     else
                     {
                         _contentContainer.IsVisible = true;
-                        toggleBtn.BackgroundColor = _resProvider.GetColor(Colors.OBDAVORed);
-                        toggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_close_red.svg");
+                        documentToggleText.BackgroundColor = _resProvider.GetColor(Colors.OBDAVORed);
+                        documentToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_close_red.svg");
                         _lightProfileContainer.IsVisible = false;
                         _attributeList.IsVisible = false;
-                        toggleText2.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
-                        toggleIcon2.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
-                        toggleText3.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
-                        toggleIcon3.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
+                        lightProfileToggleText.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
+                        lightProfileToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
+                        attributeListToggleText.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
+                        attributeListToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
                     }
                 })
             });
@@ -269,8 +269,8 @@ namespace BridgeApp.View.Pages
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(0, 4, 0, 4),
                 Children = {
-                    toggleText2,
-                    toggleIcon2
+                    lightProfileToggleText,
+                    lightProfileToggleIcon
                 }
             };
 
@@ -325,20 +325,20 @@ namespace BridgeApp.View.Pages
                     if (_lightProfileContainer.IsVisible)
                     {
                         _lightProfileContainer.IsVisible = false;
-                        toggleText2.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
-                        toggleIcon2.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
+                        lightProfileToggleText.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
+                        lightProfileToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
                     }
                     else
                     {
                         _lightProfileContainer.IsVisible = true;
-                        toggleText2.BackgroundColor = _resProvider.GetColor(Colors.OBDAVORed);
-                        toggleIcon2.Source = _resProvider.GetSvgImageFromRes("ic_close_red.svg");
+                        lightProfileToggleText.BackgroundColor = _resProvider.GetColor(Colors.OBDAVORed);
+                        lightProfileToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_close_red.svg");
                         _contentContainer.IsVisible = false;
                         _attributeList.IsVisible = false;
-                        toggleBtn.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
-                        toggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
-                        toggleText3.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
-                        toggleIcon3.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
+                        documentToggleText.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
+                        documentToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
+                        attributeListToggleText.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
+                        attributeListToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
                     }
                 })
             });
@@ -375,8 +375,8 @@ namespace BridgeApp.View.Pages
                 VerticalOptions = LayoutOptions.Center,
                 Margin = new Thickness(0, 4, 0, 4),
                 Children = {
-                    toggleText3,
-                    toggleIcon3
+                    attributeListToggleText,
+                    attributeListToggleIcon
                 }
             };
             _attributeListToggle.GestureRecognizers.Add(new TapGestureRecognizer()
@@ -386,21 +386,21 @@ namespace BridgeApp.View.Pages
                     if (_attributeList.IsVisible)
                     {
                         _attributeList.IsVisible = false;
-                        toggleText3.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
-                        toggleIcon3.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
+                        attributeListToggleText.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
+                        attributeListToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
                     }
                     else
                     {
                         _attributeList.IsVisible = true;
-                        toggleText3.BackgroundColor = _resProvider.GetColor(Colors.OBDAVORed);
-                        toggleIcon3.Source = _resProvider.GetSvgImageFromRes("ic_close_red.svg");
+                        attributeListToggleText.BackgroundColor = _resProvider.GetColor(Colors.OBDAVORed);
+                        attributeListToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_close_red.svg");
 
                         _lightProfileContainer.IsVisible = false;
                         _contentContainer.IsVisible = false;
-                        toggleBtn.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
-                        toggleText2.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
-                        toggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
-                        toggleIcon2.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
+                        documentToggleText.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
+                        lightProfileToggleText.BackgroundColor = _resProvider.GetColor(Colors.ToggleGray);
+                        documentToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
+                        lightProfileToggleIcon.Source = _resProvider.GetSvgImageFromRes("ic_open_gray.svg");
                     }
                 })
             });
@@ -508,21 +508,9 @@ namespace BridgeApp.View.Pages
             }
             // end building container for documents
 
-            _productNameLabel.Text = _device.attributes.Find((atr) =>
-            {
-                if (!(atr.type == "web_product_title")) return false;
-                return true;
-            }).value;
-            _productNumberLabel.Text = _device.attributes.Find((atr) =>
-            {
-                if (!(atr.type == "web_product_order_number")) return false;
-                return true;
-            }).value;
-            _productGroupLabel.Text = _device.attributes.Find((atr) =>
-            {
-                if (!(atr.type == "web_series_group_title")) return false;
-                return true;
-            }).value;
+            _productNameLabel.Text = _device.attributes.Find(atr => atr.type == "web_product_title").value;
+            _productNumberLabel.Text = _device.attributes.Find(atr => atr.type == "web_product_order_number").value;
+            _productGroupLabel.Text = _device.attributes.Find(atr => atr.type == "web_series_group_title").value;
         }
 
         private async void SynchroniseParameters()
@@ -679,7 +667,6 @@ namespace BridgeApp.View.Pages
                 _device.remoteType = deviceType;
                 IRemoteControls remote = (IRemoteControls)Activator.CreateInstance(deviceType);
 
-                DeviceInputRelation inputs = new DeviceInputRelation();
                 List<DeviceInputRelation> storedInputs = await DBConnectorNullable<DeviceInputRelation>.GetInstance().Connection.Table<DeviceInputRelation>().Where(d => d.deviceId == _device.deviceRelationID).ToListAsync();
                 _device.storedInputs = storedInputs;
                 foreach (DeviceInputRelation input in storedInputs)

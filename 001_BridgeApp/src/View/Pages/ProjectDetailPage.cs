@@ -107,19 +107,19 @@ namespace BridgeApp.View.Pages
 
             _floorControl.ElementAction = () =>
             {
-                RefreshContent(2);
+                RefreshContent(ElementType.Room);
                 ToggleBridgeButton();
             };
 
             _roomControl.ElementAction = () =>
             {
-                RefreshContent(3);
+                RefreshContent(ElementType.Device);
                 ToggleBridgeButton();
             };
 
             _deviceControl.ElementAction = () =>
             {
-                RefreshContent(4);
+                RefreshContent(ElementType.None);
                 ToggleBridgeButton();
             };
 
@@ -131,7 +131,7 @@ namespace BridgeApp.View.Pages
             _bridgeControl.IsEnabled = false;
 
 
-            RefreshContent(0);
+            RefreshContent(ElementType.All);
         }
 
         private void bindClicked()
@@ -161,13 +161,13 @@ namespace BridgeApp.View.Pages
         private async void connectWithBoundBridge() {
             // get bound bridge if exists and start scanning for it
             BridgeDeviceRelation boundRelation = await getBoundBridge();
-            Bridge b = new Bridge();
+            Bridge bridge = new Bridge();
             if (boundRelation?.bridgeUUID != null)
             { 
-                b.guid = boundRelation.bridgeUUID;
+                bridge.guid = boundRelation.bridgeUUID;
             
 
-                if (_bleManager.bridge == null || _bleManager.bridge.guid != b.guid)
+                if (_bleManager.bridge == null || _bleManager.bridge.guid != bridge.guid)
                 {
                     if (_bleManager.bridge != null)
                         _bleManager.Disconnect();
@@ -342,9 +342,9 @@ namespace BridgeApp.View.Pages
             int roomCount = await DBConnector<Room>.GetInstance().Connection.Table<Room>().CountAsync();
             int deviceCount = await DBConnector<Device>.GetInstance().Connection.Table<Device>().CountAsync();
 
-            bool refreshFloors = elementType == 0 || elementType == 1;
-            bool refreshRooms = refreshFloors || elementType == 2;
-            bool refreshDevices = refreshRooms || elementType == 3;
+            bool refreshFloors = elementType == ElementType.All || elementType == ElementType.Floor;
+            bool refreshRooms = refreshFloors || elementType == ElementType.Room;
+            bool refreshDevices = refreshRooms || elementType == ElementType.Device;
 
             if (refreshFloors)
             {
@@ -468,8 +468,7 @@ namespace BridgeApp.View.Pages
                 }
             }
 
-            string json = JsonConvert.SerializeObject(_project);
-            return json;
+            return JsonConvert.SerializeObject(_project);
         }
         protected long generateDeviceHash(Project project, Floor floor, Room room, Device device)
         {
@@ -509,12 +508,12 @@ namespace BridgeApp.View.Pages
 
             if (match.Index > 0)
             {
-                string pattern2 = @"(?<=\sCopy)\d+$";
-                Match match2 = Regex.Match(tname, pattern2);
+                string numberPattern = @"(?<=\sCopy)\d+$";
+                Match numberMatch = Regex.Match(tname, numberPattern);
 
-                if (match2.Index > 0)
+                if (numberMatch.Index > 0)
                 {
-                    result = tname.Substring(0, match2.Index) + (int.Parse(match2.Value) + 1);
+                    result = tname.Substring(0, numberMatch.Index) + (int.Parse(numberMatch.Value) + 1);
                 }
                 else
                 {
@@ -551,8 +550,7 @@ namespace BridgeApp.View.Pages
 
                     if (selection.Equals(Strings.Share))
                     {
-                        DateTime myDateTime = DateTime.Now;
-                        string date = myDateTime.ToString("_dd-MM-yy_HH-mm");
+                        string date = DateTime.Now.ToString("_dd-MM-yy_HH-mm");
                         string filename = GetTitle() + date + ".json";
 
                         //store file with path
@@ -606,7 +604,7 @@ namespace BridgeApp.View.Pages
 
                                 await PopupNavigation.Instance.PopAsync(true);
 
-                                RefreshContent(1);
+                                RefreshContent(ElementType.Floor);
                             },
                             () =>
                             {
@@ -630,7 +628,7 @@ namespace BridgeApp.View.Pages
 
                                 await PopupNavigation.Instance.PopAsync(true);
 
-                                RefreshContent(2);
+                                RefreshContent(ElementType.Room);
                             },
                             () =>
                             {
@@ -664,7 +662,7 @@ namespace BridgeApp.View.Pages
                                 await DBConnector<RoomDeviceRelation>.GetInstance().Connection.DeleteAsync(rdr);
 
                                 await PopupNavigation.Instance.PopAsync(true);
-                                RefreshContent(3);
+                                RefreshContent(ElementType.Device);
                             },
                             () =>
                             {
@@ -688,7 +686,7 @@ namespace BridgeApp.View.Pages
                         await DBConnector<Floor>.GetInstance().Connection.InsertAsync(floor);
 
                         await PopupNavigation.Instance.PopAsync(true);
-                        RefreshContent(1);
+                        RefreshContent(ElementType.Floor);
                     },
                             () =>
                             {
@@ -714,7 +712,7 @@ namespace BridgeApp.View.Pages
                         await DBConnector<Room>.GetInstance().Connection.InsertAsync(room);
 
                         await PopupNavigation.Instance.PopAsync(true);
-                        RefreshContent(2);
+                        RefreshContent(ElementType.Room);
                     },
                             () =>
                             {
@@ -745,15 +743,15 @@ namespace BridgeApp.View.Pages
                                     async (s, d) =>
                                     {
                                         // Bind device props
-                                        RoomDeviceRelation rText = new RoomDeviceRelation();
-                                        rText.definition = s;
-                                        rText.deviceId = d.id;
-                                        rText.roomId = _roomControl.GetSelectedItem().id;
+                                        RoomDeviceRelation rdr = new RoomDeviceRelation();
+                                        rdr.definition = s;
+                                        rdr.deviceId = d.id;
+                                        rdr.roomId = _roomControl.GetSelectedItem().id;
 
-                                        await DBConnector<RoomDeviceRelation>.GetInstance().Connection.InsertAsync(rText);
+                                        await DBConnector<RoomDeviceRelation>.GetInstance().Connection.InsertAsync(rdr);
 
                                         await PopupNavigation.Instance.PopAsync(true);
-                                        RefreshContent(3);
+                                        RefreshContent(ElementType.Device);
                                     },
                                     () =>
                                     {
@@ -776,15 +774,15 @@ namespace BridgeApp.View.Pages
                                                 rdr.roomId = _roomControl.GetSelectedItem().id;
                                                 await DBConnector<RoomDeviceRelation>.GetInstance().Connection.InsertAsync(rdr);
 
-                                                Device t = new Device(d);
-                                                t.deviceRelationID = rdr.id;
+                                                Device deviceCopy = new Device(d);
+                                                deviceCopy.deviceRelationID = rdr.id;
 
                                                 // copy parameters
-                                                ProjectParameterManager.Instance.CopyParameterInputs(d, t);
+                                                ProjectParameterManager.Instance.CopyParameterInputs(d, deviceCopy);
                                                 var relations = await DBConnector<RoomDeviceRelation>.GetInstance().Connection.Table<RoomDeviceRelation>().ToListAsync();
 
                                                 await PopupNavigation.Instance.PopAsync(true);
-                                                RefreshContent(3);
+                                                RefreshContent(ElementType.Device);
 
                                             },
                                             () =>
