@@ -215,7 +215,7 @@ namespace BridgeApp.View.ControlElements
                 this._curveModePicker.Items.Add(result != null ? result : "Name not Found");
             }
             this._curveModePicker.SelectedIndex = 0;
-            _curveMode = Enum.GetName(typeof(BelriRelLocationHelper.BelriRelModes), 0);
+            _curveMode = Enum.GetName(typeof(BelriRelLocationHelper.BelriRelModes), BelriRelLocationHelper.BelriRelModes.VALUE_OFFICE);
             this._curveModePicker.SelectedIndexChanged += this._modeChanged;
 
             this._continent = _input._continent;
@@ -354,21 +354,21 @@ namespace BridgeApp.View.ControlElements
 
         private void StateChanged(object sender, EventArgs e)
         {
-            string continent = locationMapping[this._continent].Keys.ToList()[this._statePicker.SelectedIndex];
-            this._state = continent;
+            string state = locationMapping[this._continent].Keys.ToList()[this._statePicker.SelectedIndex];
+            this._state = state;
             UpdateCity();
         }
 
         private void CityChanged(object sender, EventArgs e)
         {
-            string continent = locationMapping[this._continent][this._state].Keys.ToList()[this._cityPicker.SelectedIndex];
-            this._city = continent;
+            string city = locationMapping[this._continent][this._state].Keys.ToList()[this._cityPicker.SelectedIndex];
+            this._city = city;
         }
 
         private void ModeChanged(object sender, EventArgs e)
         {
-            string continent = Enum.GetName(typeof(BelriRelLocationHelper.BelriRelModes), (BelriRelLocationHelper.BelriRelModes)this._curveModePicker.SelectedIndex);
-            this._curveMode = continent;
+            string curveMode = Enum.GetName(typeof(BelriRelLocationHelper.BelriRelModes), (BelriRelLocationHelper.BelriRelModes)this._curveModePicker.SelectedIndex);
+            this._curveMode = curveMode;
         }
 
         void BrightnessChanged(object sender, EventArgs e)

@@ -217,15 +217,15 @@ namespace BridgeApp.View.ControlElements
             this.Content = background;
         }
 
-        private void ToggleClicked(int v)
+        private void ToggleClicked(int bitIndex)
         {
             if (_input.hasReset) {
                 foreach (var option in _input.options) {
-                    option.state = option.bitIndex == v;
+                    option.state = option.bitIndex == bitIndex;
                 }
-                _resetActive = v == -1;
+                _resetActive = bitIndex == -1;
             } else {
-                var option = Array.Find(_input.options, element => { return element.bitIndex == v; });
+                var option = Array.Find(_input.options, element => { return element.bitIndex == bitIndex; });
                 option.state = !option.state;
             }
 
@@ -234,8 +234,8 @@ namespace BridgeApp.View.ControlElements
 
         private void SelectorChanged(object sender, EventArgs e)
         {
-            var input = (Picker)sender;
-            _input.Selector().SetActiveCommandDescriptor(input.SelectedIndex);
+            var picker = (Picker)sender;
+            _input.Selector().SetActiveCommandDescriptor(picker.SelectedIndex);
             UpdateContent();
         }
 

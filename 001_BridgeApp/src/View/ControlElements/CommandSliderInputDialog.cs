@@ -134,10 +134,10 @@ namespace BridgeApp.View.ControlElements
                 } else
                 {
                     int uniqueSelectorCount = _input.Selector().GetUniqueSelectorCount();
-                    int selectorCount = _input.Selector().CommandDescriptors.Count;
-                    for (int i = selectorCount - uniqueSelectorCount, j = 0; j < selectorCount && j < i + _selectorCount; ++j)
+                    int descriptorCount = _input.Selector().CommandDescriptors.Count;
+                    for (int uniqueSelectorStart = descriptorCount - uniqueSelectorCount, i = 0; i < descriptorCount && i < uniqueSelectorStart + _selectorCount; ++i)
                     {
-                        selector.Items.Add(_input.Selector().CommandDescriptors[j].description);
+                        selector.Items.Add(_input.Selector().CommandDescriptors[i].description);
                     }
                 }
                 selector.SelectedIndexChanged += SelectorChanged;

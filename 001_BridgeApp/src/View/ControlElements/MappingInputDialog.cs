@@ -112,7 +112,7 @@ namespace BridgeApp.View.ControlElements
                         TextColor = ResourceProvider.GetInstance().GetColor(Colors.SolidBlack),
                         Margin = new Thickness(0, 0, 0, 0)
                     };
-                    StackLayout l = new StackLayout
+                    StackLayout optionLayout = new StackLayout
                     {
                         Orientation = StackOrientation.Vertical,
                         VerticalOptions = LayoutOptions.Center,
@@ -121,7 +121,7 @@ namespace BridgeApp.View.ControlElements
                         Children = { label, optionSelector }
                     };
 
-                    inputLayout.Children.Add(l);
+                    inputLayout.Children.Add(optionLayout);
                 }
             }
 

@@ -216,9 +216,9 @@ namespace BridgeApp.View.ControlElements
             Content = frame;
         }
 
-        private void ToggleClicked(int v)
+        private void ToggleClicked(int state)
         {
-            _input.IsActive = ((v==0) ? false : true);
+            _input.IsActive = (state != 0);
             UpdateContent();
         }
 

@@ -42,7 +42,7 @@ namespace BridgeApp.View.ControlElements
 
 		private void BuildLayout()
 		{
-			Label _labelTitle = new Label
+			Label titleLabel = new Label
 			{
 				VerticalOptions = LayoutOptions.Start,
 				HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -123,7 +123,7 @@ namespace BridgeApp.View.ControlElements
 			};
 
 
-			Button _btnSure = new Button
+			Button okButton = new Button
 			{
 				VerticalOptions = LayoutOptions.Center,
 				HorizontalOptions = LayoutOptions.End,
@@ -133,12 +133,12 @@ namespace BridgeApp.View.ControlElements
 				TextColor = ResourceProvider.GetInstance().GetColor(Colors.OBDAVORed),
 			};
 
-			_btnSure.Clicked += (s, e) =>
+			okButton.Clicked += (s, e) =>
 			{
 				ApproveSelection();
 			};
 
-			Button _btnAbort = new Button
+			Button cancelButton = new Button
 			{
 				VerticalOptions = LayoutOptions.Center,
 				HorizontalOptions = LayoutOptions.End,
@@ -147,7 +147,7 @@ namespace BridgeApp.View.ControlElements
 				TextColor = ResourceProvider.GetInstance().GetColor(Colors.IconGray)
 			};
 
-			_btnAbort.Clicked += (s, e) =>
+			cancelButton.Clicked += (s, e) =>
 			{
 				PopupNavigation.Instance.PopAsync();
 			};
@@ -177,7 +177,7 @@ namespace BridgeApp.View.ControlElements
 			}
 
 
-			Frame _frame = new Frame
+			Frame frame = new Frame
 			{
 				WidthRequest = 200,
 				Padding = new Thickness(24, 24, 24, 0),
@@ -189,13 +189,13 @@ namespace BridgeApp.View.ControlElements
 				InputTransparent = ResourceProvider.Android
 			};
 
-			StackLayout _layoutColumn = new StackLayout
+			StackLayout layout = new StackLayout
 			{
 				VerticalOptions = LayoutOptions.Start,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				BackgroundColor = Color.Transparent,
 				Children = {
-					_labelTitle,
+					titleLabel,
 					selector,
 					new StackLayout{
 						Orientation = StackOrientation.Horizontal,
@@ -209,18 +209,18 @@ namespace BridgeApp.View.ControlElements
 					{
 						Orientation = StackOrientation.Horizontal,
 						HorizontalOptions = LayoutOptions.End,
-						Children = {  _btnAbort, _btnSure }
+						Children = {  cancelButton, okButton }
 					}
 				}
 			};
 
-			_frame.Content = _layoutColumn;
-			Content = _frame;
+			frame.Content = layout;
+			Content = frame;
 		}
 
-		private void ToggleClicked(int v)
+		private void ToggleClicked(int state)
 		{
-			_input.IsActive = (v != 0);
+			_input.IsActive = (state != 0);
 		}
 
 		private void ApproveSelection()
@@ -251,8 +251,8 @@ namespace BridgeApp.View.ControlElements
 
 		private void SelectorChanged(object sender, EventArgs e)
 		{
-			Picker _picker = (Picker)sender;
-			_input.Selector().SetActiveCommandDescriptor(_picker.SelectedIndex);
+			Picker picker = (Picker)sender;
+			_input.Selector().SetActiveCommandDescriptor(picker.SelectedIndex);
 			UpdateContent();
 		}
 

@@ -32,7 +32,7 @@ namespace BridgeApp.View.ControlElements
 
 		private void BuildLayout()
 		{
-			Label _labelTitle = new Label
+			Label titleLabel = new Label
 			{
 				VerticalOptions = LayoutOptions.Start,
 				HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -41,7 +41,7 @@ namespace BridgeApp.View.ControlElements
 				Margin = new Thickness(0, 0, 0, 16)
 			};
 			
-			Label _labelInfo = new Label
+			Label infoLabel = new Label
 			{
 				VerticalOptions = LayoutOptions.Start,
 				HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -50,7 +50,7 @@ namespace BridgeApp.View.ControlElements
 				Margin = new Thickness(0, 0, 0, 16)
 			};
 
-			Button _btnSure = new Button
+			Button okButton = new Button
 			{
 				VerticalOptions = LayoutOptions.Center,
 				HorizontalOptions = LayoutOptions.End,
@@ -60,12 +60,12 @@ namespace BridgeApp.View.ControlElements
 				TextColor = ResourceProvider.GetInstance().GetColor(Colors.OBDAVORed),
 			};
 
-			_btnSure.Clicked += (s, e) =>
+			okButton.Clicked += (s, e) =>
 			{
 				ApproveSelection();
 			};
 
-			Button _btnAbort = new Button
+			Button cancelButton = new Button
 			{
 				VerticalOptions = LayoutOptions.Center,
 				HorizontalOptions = LayoutOptions.End,
@@ -74,7 +74,7 @@ namespace BridgeApp.View.ControlElements
 				TextColor = ResourceProvider.GetInstance().GetColor(Colors.IconGray)
 			};
 
-			_btnAbort.Clicked += (s, e) =>
+			cancelButton.Clicked += (s, e) =>
 			{
 				PopupNavigation.Instance.PopAsync();
 			};
@@ -103,7 +103,7 @@ namespace BridgeApp.View.ControlElements
 				selector.SelectedIndex = _input.Selector().GetActiveCommandDescriptorIndex();
 			}
 
-			Frame _frame = new Frame
+			Frame frame = new Frame
 			{
 				WidthRequest = 200,
 				Padding = new Thickness(24, 24, 24, 0),
@@ -115,26 +115,26 @@ namespace BridgeApp.View.ControlElements
 				InputTransparent = ResourceProvider.Android
 			};
 
-			StackLayout _layoutColumn = new StackLayout
+			StackLayout layout = new StackLayout
 			{
 				VerticalOptions = LayoutOptions.Start,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				BackgroundColor = Color.Transparent,
 				Children = {
-					_labelTitle,
-					_labelInfo,
+					titleLabel,
+					infoLabel,
 					selector,
 					new StackLayout
 					{
 						Orientation = StackOrientation.Horizontal,
 						HorizontalOptions = LayoutOptions.End,
-						Children = {  _btnAbort, _btnSure }
+						Children = {  cancelButton, okButton }
 					}
 				}
 			};
 
-			_frame.Content = _layoutColumn;
-			Content = _frame;
+			frame.Content = layout;
+			Content = frame;
 		}
 
 		private void ApproveSelection()
@@ -157,8 +157,8 @@ namespace BridgeApp.View.ControlElements
 
 		private void SelectorChanged(object sender, EventArgs e)
 		{
-			Picker _picker = (Picker)sender;
-			_input.Selector().SetActiveCommandDescriptor(_picker.SelectedIndex);
+			Picker picker = (Picker)sender;
+			_input.Selector().SetActiveCommandDescriptor(picker.SelectedIndex);
 			UpdateContent();
 		}
 

@@ -225,9 +225,9 @@ namespace BridgeApp.View.ControlElements
             Content = container;
         }
 
-        private void ToggleClicked(int v)
+        private void ToggleClicked(int state)
         {
-            _input.ActiveValue = v == 0 ? _input.CommandDescriptor().range.min : _input.CommandDescriptor().range.max;
+            _input.ActiveValue = state == 0 ? _input.CommandDescriptor().range.min : _input.CommandDescriptor().range.max;
         }
 
         private void ApproveSelection()

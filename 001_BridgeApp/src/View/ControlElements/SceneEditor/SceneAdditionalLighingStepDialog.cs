@@ -104,7 +104,7 @@ namespace BridgeApp.View.ControlElements.SceneEditor
 
             modeSelection.SelectedIndex = _input.getMode(daliChannel.SelectedIndex);
 
-            if (((TranslateRemoteKeyValuePair<string, int>)modeSelection.SelectedItem).Value == 1)
+            if (((TranslateRemoteKeyValuePair<string, int>)modeSelection.SelectedItem).Value == _input.ControllableMode)
             {
                 sliderContainer.IsVisible = true;
             }

@@ -89,10 +89,9 @@ namespace BridgeApp.View.ControlElements.SceneEditor
                 HorizontalOptions = LayoutOptions.EndAndExpand,
                 Text = RemoteStrings.COMMAND_ON
             });
-            StackLayout switchSelection = stateSelection;
 
             stateContainer.Children.Add(stateText);
-            stateContainer.Children.Add(switchSelection);
+            stateContainer.Children.Add(stateSelection);
 
 
             Children.Add(switchChannel);
@@ -111,7 +110,7 @@ namespace BridgeApp.View.ControlElements.SceneEditor
 
             modeSelection.SelectedIndex = _input.getMode(switchChannel.SelectedIndex);
 
-            if (((TranslateRemoteKeyValuePair<string, int>)modeSelection.SelectedItem).Value == 1)
+            if (((TranslateRemoteKeyValuePair<string, int>)modeSelection.SelectedItem).Value == _input.ControllableMode)
             {
                 stateContainer.IsVisible = true;
             }

@@ -158,7 +158,7 @@ namespace BridgeApp.View.ControlElements.SceneEditor
 
             // InputTransparent takes the value of ResourceProvider.Android, so whether the frame
             // itself takes touch input depends on that flag.
-            Frame frme = new Frame
+            Frame frame = new Frame
             {
                 WidthRequest = 200,
                 OutlineColor = ResourceProvider.GetInstance().GetColor(BridgeApp.Resources.Values.Colors.FrameShadow),
@@ -192,8 +192,8 @@ namespace BridgeApp.View.ControlElements.SceneEditor
                 }
             };
 
-            frme.Content = content;
-            this.Content = frme;
+            frame.Content = content;
+            this.Content = frame;
         }
 
         /// <summary>

@@ -130,7 +130,7 @@ namespace BridgeApp.View.ControlElements.SceneEditor
             // shows the sliders.
             modeSelection.SelectedIndex = _input.getMode(channelSelection.SelectedIndex);
 
-            if (((TranslateRemoteKeyValuePair<string, int>)modeSelection.SelectedItem).Value == 1)
+            if (((TranslateRemoteKeyValuePair<string, int>)modeSelection.SelectedItem).Value == _input.ControllableMode)
             {
                 valueSliders.IsVisible = true;
             }
@@ -156,11 +156,10 @@ namespace BridgeApp.View.ControlElements.SceneEditor
             }
 
             // This tests cctContainer's own flag, which follows HasCCT only, so the stored CCT is
-            // loaded into the slider even while the value sliders are hidden. The cast to int
-            // drops any fraction before the slider takes the value.
+            // loaded into the slider even while the value sliders are hidden.
             if (cctContainer.IsVisible)
             {
-                cctSlider.Value = (int)_input.getCCTValue(channelSelection.SelectedIndex);
+                cctSlider.Value = _input.getCCTValue(channelSelection.SelectedIndex);
                 cctValueLabel.Text = (cctSlider.Value*100) + " K";
             }
         }

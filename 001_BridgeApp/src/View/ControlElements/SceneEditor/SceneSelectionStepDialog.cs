@@ -136,7 +136,6 @@ namespace BridgeApp.View.ControlElements.SceneEditor {
 
         private void UpdateScenePicker() {
             this.sceneSelection.SelectedIndexChanged -= this.sceneEvent;
-            int selectedPB = pushButtons.SelectedIndex;
 
             SceneRange pushButton = ((TranslateSelectorKeyValuePair<string, SceneRange>)pushButtons.SelectedItem).storedPair.Value;
             possibleScenes.Clear();
