@@ -29,16 +29,16 @@ namespace BridgeApp.View.Controls
 
             ManageContent();
 
-            Header.Unfocused += HeaderFocused;
-            Desc.Unfocused += DescFocused;
+            Header.Unfocused += HeaderUnfocused;
+            Desc.Unfocused += DescUnfocused;
         }
 
-        private void DescFocused(object sender, FocusEventArgs e)
+        private void DescUnfocused(object sender, FocusEventArgs e)
         {
             OnDescriptionChanged?.Invoke(Desc.Text);
         }
 
-        private void HeaderFocused(object sender, FocusEventArgs e)
+        private void HeaderUnfocused(object sender, FocusEventArgs e)
         {
             OnNameChanged?.Invoke(Header.Text);
         }

@@ -34,8 +34,7 @@ namespace BridgeApp.View.Controls
             ItemPicker.PropertyChanged += LimitPickerWidth;
             ItemPicker.SelectedIndexChanged += SelectedIndexChanged;
 
-            PropertyChangedEventArgs args = new PropertyChangedEventArgs(Picker.SelectedIndexProperty.PropertyName);
-            LimitPickerWidth(this, args);
+            LimitPickerWidth(this, new PropertyChangedEventArgs(Picker.SelectedIndexProperty.PropertyName));
         }
 
         private void SelectedIndexChanged(object sender, EventArgs e)
@@ -124,7 +123,7 @@ namespace BridgeApp.View.Controls
 
         public long SetItems<T>(List<T> items) where T : BaseModel
         {
-            long last = -1;
+            long last = BaseModel.NOID;
             _items = new List<T>(items).Cast<BaseModel>().ToList();
 
             lock (ItemPicker.Items)
@@ -138,8 +137,7 @@ namespace BridgeApp.View.Controls
             {
                 foreach (BaseModel item in _items)
                 {
-                    T model = (T)item;
-                    ItemPicker.Items.Add(model.name);
+                    ItemPicker.Items.Add(item.name);
                 }
 
                 if (ItemPicker.Items.Count > 0)

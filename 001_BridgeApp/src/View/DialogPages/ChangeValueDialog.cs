@@ -36,7 +36,7 @@ namespace BridgeApp.View.DialogPages
                Mode = StyleableEntry.StyleMode.Dark
             };
 
-            var valSwitch = new Slider()
+            var valueSlider = new Slider()
             {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -58,7 +58,7 @@ namespace BridgeApp.View.DialogPages
                 desciptiveTitle.IsVisible = false;
             }
 
-            var switchVal = new Label
+            var valueLabel = new Label
             {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.End,
@@ -66,11 +66,11 @@ namespace BridgeApp.View.DialogPages
             };
 
 
-            valSwitch.ValueChanged += (s, e) =>
+            valueSlider.ValueChanged += (s, e) =>
             {
                 var val = Math.Round(e.NewValue / StepValue);
-                valSwitch.Value = val * StepValue;
-                switchVal.Text = e.NewValue + unit;
+                valueSlider.Value = val * StepValue;
+                valueLabel.Text = e.NewValue + unit;
             };
             
             var okButton = new Button()
@@ -95,7 +95,7 @@ namespace BridgeApp.View.DialogPages
 
             okButton.Clicked += (s, e) =>
             {
-                _callback.OnValueChanged(descriptor, (int)valSwitch.Value);
+                _callback.OnValueChanged(descriptor, (int)valueSlider.Value);
             };
 
             cancelButton.Clicked += (s, e) => { PopupNavigation.Instance.PopAsync(); };
@@ -130,8 +130,8 @@ namespace BridgeApp.View.DialogPages
                         {
                             Children =
                             {
-                                valSwitch,
-                                switchVal
+                                valueSlider,
+                                valueLabel
                             },
                             Orientation = StackOrientation.Horizontal,
                             HorizontalOptions = LayoutOptions.FillAndExpand,

@@ -47,14 +47,14 @@ namespace BridgeApp.View.DialogPages
             cancelButton.Clicked += (s, e) => { _deny.Invoke(); };
 
             _options = options;
-            var list = new List<string>();
+            var optionNames = new List<string>();
             foreach (var item in _options)
             {
                 var typeName = item.ToString().Split('.');
-                list.Add(typeName[typeName.Length - 1]);
+                optionNames.Add(typeName[typeName.Length - 1]);
             }
             
-            optionsView.ItemsSource = list;
+            optionsView.ItemsSource = optionNames;
          
             optionsView.ItemSelected += ItemSelected;
 

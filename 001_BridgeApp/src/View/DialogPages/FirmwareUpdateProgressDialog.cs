@@ -124,7 +124,7 @@ namespace BridgeApp.View.DialogPages
                     return;
                 }
                 stageLabel.Text = Strings.ResourceManager.GetString(stage);
-                double progressFraction = (double)progress / 100.0;
+                double progressFraction = progress / 100.0;
                 progressLabel.Text = progress + "%";
                 progressBar.ProgressTo(progressFraction, 10, Easing.Linear);
             });

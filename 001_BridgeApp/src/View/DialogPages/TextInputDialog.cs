@@ -22,7 +22,7 @@ namespace BridgeApp.View.DialogPages
         public TextInputDialog(string title, Action<string> success, Action deny, string originalText = "")
         {
             _notificationService = DependencyService.Get<INotificationService>();
-            Button button = new Button
+            Button okButton = new Button
             {
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.End,
@@ -40,7 +40,7 @@ namespace BridgeApp.View.DialogPages
                 BackgroundColor = ResourceProvider.GetInstance().GetColor(Colors.AlmostWhite)
             };
 
-            button.Clicked += (s, e) =>
+            okButton.Clicked += (s, e) =>
             {
                 success.Invoke(textInput.Text);
             };
@@ -86,7 +86,7 @@ namespace BridgeApp.View.DialogPages
                 Children =
                 {
                     buttonDeny,
-                    button
+                    okButton
                 }
              });
 

@@ -37,8 +37,8 @@ namespace BridgeApp.View.ItemTemplates
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalOptions = LayoutOptions.EndAndExpand,
                     Source = _resProvider.GetSvgImageFromRes("ic_right_arrow.svg"),
-                    HeightRequest = (int)_resProvider.GetDimen(Dimensions.IconSizeSmall),
-                    WidthRequest = (int)_resProvider.GetDimen(Dimensions.IconSizeSmall),
+                    HeightRequest = _resProvider.GetDimen(Dimensions.IconSizeSmall),
+                    WidthRequest = _resProvider.GetDimen(Dimensions.IconSizeSmall),
                     Margin = new Thickness(4,0,4,0)
                 };
 
@@ -84,7 +84,7 @@ namespace BridgeApp.View.ItemTemplates
                 {
                     // The vertical padding of 17 above and below sets the height of read-mode
                     // rows, since no cell Height is given.
-                    StackLayout i = new StackLayout()
+                    item = new StackLayout()
                     {
                         VerticalOptions = LayoutOptions.FillAndExpand,
                         HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -95,11 +95,10 @@ namespace BridgeApp.View.ItemTemplates
                             valueLbl,
                         }
                     };
-                    item = i;
                 }
                 else
                 {
-                    StackLayout i = new StackLayout()
+                    item = new StackLayout()
                     {
                         VerticalOptions = LayoutOptions.Fill,
                         HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -108,14 +107,11 @@ namespace BridgeApp.View.ItemTemplates
                             entry
                         }
                     };
-                    item = i;
                 }
-                ViewCell vCell = new ViewCell()
+                return new ViewCell()
                 {
                     View = item
                 };
-
-                return vCell;
             });
         }
 

@@ -50,12 +50,10 @@ namespace BridgeApp.View.ItemTemplates
                         defLbl
                     }
                 };
-                ViewCell vCell = new ViewCell()
+                return new ViewCell()
                 {
                     View = item
                 };
-
-                return vCell;
             });
         }
     }

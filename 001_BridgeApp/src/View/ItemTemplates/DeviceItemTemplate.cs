@@ -29,7 +29,6 @@ namespace BridgeApp.View.ItemTemplates
 
         protected override void OnBindingContextChanged()
         {
-            var data = BindingContext;
             base.OnBindingContextChanged();
         }
 
@@ -60,8 +59,8 @@ namespace BridgeApp.View.ItemTemplates
                             VerticalOptions = LayoutOptions.Center,
                             HorizontalOptions = LayoutOptions.EndAndExpand,
                             Source = _resProvider.GetSvgImageFromRes("ic_plus_small.svg"),
-                            HeightRequest = (int)_resProvider.GetDimen(Dimensions.IconSizeSmall),
-                            WidthRequest = (int)_resProvider.GetDimen(Dimensions.IconSizeSmall),
+                            HeightRequest = _resProvider.GetDimen(Dimensions.IconSizeSmall),
+                            WidthRequest = _resProvider.GetDimen(Dimensions.IconSizeSmall),
                             Margin = new Thickness(4,0,4,0)
                         }
                     }

@@ -42,7 +42,6 @@ namespace BridgeApp.View.ItemTemplates
 
         protected override void OnBindingContextChanged()
         {
-            var data = BindingContext;
             base.OnBindingContextChanged();
         }
 
@@ -95,8 +94,8 @@ namespace BridgeApp.View.ItemTemplates
                             VerticalOptions = LayoutOptions.Center,
                             HorizontalOptions = LayoutOptions.End,
                             Source = _resProvider.GetSvgImageFromRes("ic_plus_small.svg"),
-                            HeightRequest = (int)_resProvider.GetDimen(Dimensions.IconSizeSmall),
-                            WidthRequest = (int)_resProvider.GetDimen(Dimensions.IconSizeSmall),
+                            HeightRequest = _resProvider.GetDimen(Dimensions.IconSizeSmall),
+                            WidthRequest = _resProvider.GetDimen(Dimensions.IconSizeSmall),
                             Margin = new Thickness(4,0,4,0),                           
                         }
                     }

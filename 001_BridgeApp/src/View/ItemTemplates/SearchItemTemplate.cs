@@ -23,7 +23,7 @@ namespace BridgeApp.View.ItemTemplates
 
                 deviceLabel.SetBinding(Label.TextProperty, "deviceTitle");
 
-                var casingLabel = new Label
+                var orderNumberLabel = new Label
                 {
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -33,7 +33,7 @@ namespace BridgeApp.View.ItemTemplates
                     Margin = new Thickness(4, 0, 4, 0)
                 };
 
-                casingLabel.SetBinding(Label.TextProperty, "deviceOrderNumber");
+                orderNumberLabel.SetBinding(Label.TextProperty, "deviceOrderNumber");
 
                 var layout = new StackLayout
                 {
@@ -42,7 +42,7 @@ namespace BridgeApp.View.ItemTemplates
                     Padding = new Thickness(0, 0, 0, 8),
                     Children =
                     {
-                        deviceLabel,casingLabel
+                        deviceLabel,orderNumberLabel
 
                     }
                 };
