@@ -19,7 +19,7 @@ namespace BridgeApp
         {
             SyncfusionLicenseProvider.RegisterLicense("YOUR-SYNCFUSION-LICENSE-KEY");
 
-            var bleManager = CommandManager.Instance;
+            var commandManager = CommandManager.Instance;
 
             // The root page of your application
             MainPage = new BaseNavigationPage(new DashboardPage());

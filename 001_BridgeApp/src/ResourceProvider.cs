@@ -56,11 +56,11 @@ namespace BridgeApp
 
         public int GetDimen(string dimension)
         {
-            int num = 0;
-            // TryParse sets num to 0 when parsing fails, so "12" gives 12 but "12dp" or null gives
+            int result = 0;
+            // TryParse sets result to 0 when parsing fails, so "12" gives 12 but "12dp" or null gives
             // 0.
-            int.TryParse(dimension, out num);
-            return num;
+            int.TryParse(dimension, out result);
+            return result;
         }
         
         public Color GetColor(string resource)
@@ -70,7 +70,7 @@ namespace BridgeApp
         
         public SvgImageSource GetSvgImageFromRes(string resource)
         {
-            return SvgImageSource.FromResource(string.Concat(ICON_PATH, resource), null, 0, 0, true, null);
+            return SvgImageSource.FromResource(ICON_PATH + resource, null, 0, 0, true, null);
         }
         
         public EmbeddedResourceImageSource GetImageFromRes(string resource)

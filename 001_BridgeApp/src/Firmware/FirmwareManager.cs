@@ -60,7 +60,7 @@ namespace BridgeApp.Firmware
             var smtFirmware = new byte[0];
             try
             {
-                smtFirmware = await ble.ReadValues(BLEConstants.GetGattUUID(0x180A), BLEConstants.GetGattUUID(0x2A26));
+                smtFirmware = await ble.ReadValues(BLEConstants.GetGattUUID(BLEConstants.SERVICE_DEVICE_INFORMATION), BLEConstants.GetGattUUID(BLEConstants.CHARACTERISTICS_FIRMWARE_REVISION));
             }
             finally
             {
@@ -78,7 +78,7 @@ namespace BridgeApp.Firmware
             var hardwareVersion = new byte[0];
             try
             {
-                hardwareVersion = await ble.ReadValues(BLEConstants.GetGattUUID(0x180A), BLEConstants.GetGattUUID(0x2A27));
+                hardwareVersion = await ble.ReadValues(BLEConstants.GetGattUUID(BLEConstants.SERVICE_DEVICE_INFORMATION), BLEConstants.GetGattUUID(BLEConstants.CHARACTERISTICS_HARDWARE_REVISION));
             }
             finally
             {
@@ -94,7 +94,7 @@ namespace BridgeApp.Firmware
             var bluetoothVersion = new byte[0];
             try
             {
-                bluetoothVersion = await ble.ReadValues(BLEConstants.GetGattUUID(0x180A), BLEConstants.GetGattUUID(0x2A28));
+                bluetoothVersion = await ble.ReadValues(BLEConstants.GetGattUUID(BLEConstants.SERVICE_DEVICE_INFORMATION), BLEConstants.GetGattUUID(BLEConstants.CHARACTERISTICS_SOFTWARE_REVISION));
             }
             finally
             {
@@ -271,7 +271,7 @@ namespace BridgeApp.Firmware
             {
                 if (e.NewItems != null)
                     foreach (IDownloadFile newItem in e.NewItems)
-                        ((INotifyPropertyChanged)newItem).PropertyChanged += (sender2, e2) => itemStatusChanged((IDownloadFile)sender2, e2.PropertyName);
+                        newItem.PropertyChanged += (sender2, e2) => itemStatusChanged((IDownloadFile)sender2, e2.PropertyName);
             };
             downloadManager.CollectionChanged += downloadAdded;
 
@@ -297,7 +297,7 @@ namespace BridgeApp.Firmware
             }
 
             ble = BLEManager.GetInstance();
-            service = BLEConstants.GetCustomUUID(0);
+            service = BLEConstants.GetCustomUUID(BLEConstants.SERVICE_SELDEREN_COM);
 
             //BLE Custom Bridge FLASHING Command "0x10"
             byte[] data = new byte[5];
@@ -500,14 +500,14 @@ namespace BridgeApp.Firmware
         {
             List<FirmwareLine> firmwarelines = new List<FirmwareLine>();
 
-            ILoadFirmware firmwareLoader = (ILoadFirmware)Xamarin.Forms.DependencyService.Get<ILoadFirmware>();
-            using (StreamReader r = new StreamReader(firmwareLoader.loadFirmware(firmwareFileURI)))
+            ILoadFirmware firmwareLoader = Xamarin.Forms.DependencyService.Get<ILoadFirmware>();
+            using (StreamReader reader = new StreamReader(firmwareLoader.loadFirmware(firmwareFileURI)))
             {
                 string extAdress = "0000";
                 bool end = false;
-                while (!r.EndOfStream && !end)
+                while (!reader.EndOfStream && !end)
                 {
-                    string line = r.ReadLine();
+                    string line = reader.ReadLine();
                     string recordType = line.Substring(7, 2);
                     switch (recordType)
                     {

@@ -247,17 +247,17 @@ namespace BridgeApp.PDFExport
             // 16-point font, used for the project title line only.
             PdfFont font = new PdfTrueTypeFont(fontStream, 16);
             // 11-point font, used for the page-number footer.
-            var font13 = new PdfTrueTypeFont(fontStream, 11);
+            var font11 = new PdfTrueTypeFont(fontStream, 11);
 
             //Get client size of the page.
             PdfPageTemplateElement footer = new PdfPageTemplateElement(new Syncfusion.Drawing.RectangleF(0, 0, document.Pages[0].GetClientSize().Width, 20));
             ////Draw page number field at the footer section of a PDF page
-            PdfPageNumberField pageNumber = new PdfPageNumberField(font13);
+            PdfPageNumberField pageNumber = new PdfPageNumberField(font11);
             // Page number and page count fields are filled in per page when the document is
             // rendered. With the format below, a page shows text such as "3 / 7".
-            PdfPageCountField count = new PdfPageCountField(font13);
+            PdfPageCountField count = new PdfPageCountField(font11);
             // Joins the page number and page count fields into one "{0} / {1}" string in black.
-            PdfCompositeField compositeField = new PdfCompositeField(font13, brush, "{0} / {1}", pageNumber, count);
+            PdfCompositeField compositeField = new PdfCompositeField(font11, brush, "{0} / {1}", pageNumber, count);
             compositeField.Bounds = footer.Bounds;
             // Drawn at x 470 inside the 20-high footer, which puts the numbers close to the
             // footer's right end. Assigning the footer to Template.Bottom repeats it on every
@@ -273,14 +273,12 @@ namespace BridgeApp.PDFExport
             // Title row at y 80: a black label, then the project name and description in red.
             // Worked example: a label 60 wide puts the red text at x 70, because titleSpace adds
             // 10.
-            var str = Resources.Values.Strings.PDF_PROJECT;
-            graphics.DrawString(str,
+            var projectLabel = Resources.Values.Strings.PDF_PROJECT;
+            graphics.DrawString(projectLabel,
                 font, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 80));
 
-            // Despite its name, heightProject is the whole measured size, and only its Width is
-            // read.
-            var heightProject = font.MeasureString(str);
-            graphics.DrawString(project.name + " - " + project.description, font, PdfBrushes.Red, new Syncfusion.Drawing.PointF(heightProject.Width + titleSpace, 80));
+            var projectLabelSize = font.MeasureString(projectLabel);
+            graphics.DrawString(project.name + " - " + project.description, font, PdfBrushes.Red, new Syncfusion.Drawing.PointF(projectLabelSize.Width + titleSpace, 80));
 
             //Load the logo from the embedded resources.
             PdfBitmap image = new PdfBitmap(typeof(App).GetTypeInfo().Assembly.GetManifestResourceStream("BridgeApp.Resources.Images.selderen_logo.png"));
@@ -458,7 +456,7 @@ namespace BridgeApp.PDFExport
                         var inputPosition = new PointF(20, storedPosition.Y + parameterBlockTemplate.Height);
                         // True until the first non-null template has been placed. That template is
                         // what triggers drawing the block heading.
-                        var first3 = true;
+                        var firstInputTemplate = true;
                         foreach (var storedInput in device.storedInputs)
                         {
                             var tempList = new List<PdfTemplate>();
@@ -494,7 +492,7 @@ namespace BridgeApp.PDFExport
                                 // the heading, the old page gets the bracket down to its bottom.
                                 // The new page then holds the heading at y 0 and the inputs from y
                                 // 27, and the bracket restarts at the page top.
-                                if (first3 && inputTemp != null)
+                                if (firstInputTemplate && inputTemp != null)
                                 {
                                     if (inputPosition.Y + inputTemp.Height > graphics.ClientSize.Height)
                                     {
@@ -519,7 +517,7 @@ namespace BridgeApp.PDFExport
                                         graphics.DrawLine(linePen, new PointF(0, position.Y + borderOffset), new PointF(0, storedPosition.Y + borderOffset));
                                         graphics.DrawLine(linePen, new PointF(0, storedPosition.Y + borderOffset), new PointF(titleSpace, storedPosition.Y + borderOffset));
                                     }
-                                    first3 = false;
+                                    firstInputTemplate = false;
                                 }
 
                                 // Applies to every template, including the first. A template that
@@ -574,9 +572,7 @@ namespace BridgeApp.PDFExport
 
         protected PdfTemplate GetStoredInputTemplate(DeviceInputRelation input)
         {
-            var t = new PdfTemplate(535, 27);
-
-            return t;
+            return new PdfTemplate(535, 27);
         }
 
         /// <summary>
@@ -598,7 +594,7 @@ namespace BridgeApp.PDFExport
         /// </summary>
         private PdfTemplate getRoomTemplate(String floorname, String roomname)
         {
-            PdfTemplate template2 = new PdfTemplate(535, 27);
+            PdfTemplate template = new PdfTemplate(535, 27);
 
             var floor = floorname.ToUpper();
             var floorAdditional = Resources.Values.Strings.PDF_FLOOR;
@@ -606,17 +602,17 @@ namespace BridgeApp.PDFExport
             var roomAdditional = Resources.Values.Strings.PDF_ROOM;
 
             PdfFont font = new PdfTrueTypeFont(typeof(App).GetTypeInfo().Assembly.GetManifestResourceStream(OswaldRegular), 13);
-            template2.Graphics.DrawString(floorAdditional, font, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
+            template.Graphics.DrawString(floorAdditional, font, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
             SizeF textArea = font.MeasureString(floorAdditional);
-            template2.Graphics.DrawString(floor, font, PdfBrushes.Red, new Syncfusion.Drawing.PointF(textArea.Width + titleSpace, 0));
+            template.Graphics.DrawString(floor, font, PdfBrushes.Red, new Syncfusion.Drawing.PointF(textArea.Width + titleSpace, 0));
 
             // textArea's width accumulates the x of the next element, and its height stays at the
             // measured label height for the lines below.
             textArea = textArea + new SizeF(font.MeasureString(floor).Width + 160, 0);
-            template2.Graphics.DrawString(roomAdditional, font, PdfBrushes.Black, new Syncfusion.Drawing.PointF(textArea.Width, 0));
+            template.Graphics.DrawString(roomAdditional, font, PdfBrushes.Black, new Syncfusion.Drawing.PointF(textArea.Width, 0));
 
             textArea = textArea + new SizeF(font.MeasureString(roomAdditional).Width, 0);
-            template2.Graphics.DrawString(room, font, PdfBrushes.Red, new Syncfusion.Drawing.PointF(textArea.Width + titleSpace, 0));
+            template.Graphics.DrawString(room, font, PdfBrushes.Red, new Syncfusion.Drawing.PointF(textArea.Width + titleSpace, 0));
 
             var lineDividerPen = new PdfPen(PdfBrushes.Black);
             lineDividerPen.Width = 1;
@@ -624,11 +620,11 @@ namespace BridgeApp.PDFExport
             // Two rules under the text: a short 29-wide accent at label height + 6, then a
             // full-width line one point lower.
             textArea = textArea + new SizeF(0, 6);
-            template2.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(29, textArea.Height));
+            template.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(29, textArea.Height));
             textArea = textArea + new SizeF(0, 1);
-            template2.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(535, textArea.Height));
+            template.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(535, textArea.Height));
 
-            return template2;
+            return template;
         }
 
         /// <summary>
@@ -644,7 +640,7 @@ namespace BridgeApp.PDFExport
                 assignedBridge = "";
             }
 
-            PdfTemplate template2 = new PdfTemplate(515, 100);
+            PdfTemplate template = new PdfTemplate(515, 100);
 
             var devStr = Resources.Values.Strings.PDF_DEVICE;
             var _deviceName = deviceName.ToUpper();
@@ -652,39 +648,39 @@ namespace BridgeApp.PDFExport
             var nnbStr = Resources.Values.Strings.PDF_PRODUCT_NR;
 
             var offset = 140;
-            var offset2 = 5.5f;
+            var rowPadding = 5.5f;
 
-            PdfFont font13 = new PdfTrueTypeFont(typeof(App).GetTypeInfo().Assembly.GetManifestResourceStream(OswaldRegular), 12);
-            template2.Graphics.DrawString(devStr, font13, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
-            template2.Graphics.DrawString(_deviceName, font13, PdfBrushes.Red, new Syncfusion.Drawing.PointF(offset, 0));
-            SizeF textArea = new SizeF(0, font13.MeasureString(_deviceName).Height + titleSpace);
+            PdfFont font12 = new PdfTrueTypeFont(typeof(App).GetTypeInfo().Assembly.GetManifestResourceStream(OswaldRegular), 12);
+            template.Graphics.DrawString(devStr, font12, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
+            template.Graphics.DrawString(_deviceName, font12, PdfBrushes.Red, new Syncfusion.Drawing.PointF(offset, 0));
+            SizeF textArea = new SizeF(0, font12.MeasureString(_deviceName).Height + titleSpace);
 
             var lineDividerPen = new PdfPen(PdfBrushes.Black);
-            // 5.5 / 11 gives a 0.5-point divider. offset2 also serves as the padding above and
+            // 5.5 / 11 gives a 0.5-point divider. rowPadding also serves as the padding above and
             // below each row.
-            lineDividerPen.Width = offset2 / 11;
+            lineDividerPen.Width = rowPadding / 11;
             lineDividerPen.DashStyle = PdfDashStyle.Solid;
-            template2.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
+            template.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
             PdfFont font11B = new PdfStandardFont(PdfFontFamily.Helvetica, 11f, PdfFontStyle.Bold);
             PdfFont font11 = new PdfStandardFont(PdfFontFamily.Helvetica, 11f);
 
-            textArea = textArea + new SizeF(0, offset2);
-            template2.Graphics.DrawString(namStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
-            template2.Graphics.DrawString(productName, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
+            textArea = textArea + new SizeF(0, rowPadding);
+            template.Graphics.DrawString(namStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
+            template.Graphics.DrawString(productName, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
             // Row height is taken from the bold label's measurement plus 5.5. The value text on
             // the same row is not measured.
-            textArea = textArea + new SizeF(0, font11.MeasureString(namStr).Height + offset2);
+            textArea = textArea + new SizeF(0, font11.MeasureString(namStr).Height + rowPadding);
 
-            template2.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
+            template.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
-            textArea = textArea + new SizeF(0, offset2);
-            template2.Graphics.DrawString(nnbStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
-            template2.Graphics.DrawString(productNumber, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-            textArea = textArea + new SizeF(0, font11.MeasureString(nnbStr).Height + offset2);
-            template2.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
+            textArea = textArea + new SizeF(0, rowPadding);
+            template.Graphics.DrawString(nnbStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
+            template.Graphics.DrawString(productNumber, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
+            textArea = textArea + new SizeF(0, font11.MeasureString(nnbStr).Height + rowPadding);
+            template.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
-            return template2;
+            return template;
         }
 
         /// <summary>
@@ -694,23 +690,23 @@ namespace BridgeApp.PDFExport
         private PdfTemplate getParameterBlockTemplate()
         {
             var height = 27;
-            PdfTemplate template2 = new PdfTemplate(515, height);
+            PdfTemplate template = new PdfTemplate(515, height);
 
-            PdfFont font13 = new PdfTrueTypeFont(typeof(App).GetTypeInfo().Assembly.GetManifestResourceStream(OswaldRegular), 12);
+            PdfFont font12 = new PdfTrueTypeFont(typeof(App).GetTypeInfo().Assembly.GetManifestResourceStream(OswaldRegular), 12);
             var paramStr = Resources.Values.Strings.PDF_LIST_LABEL;
-            var paramStr2 = Resources.Values.Strings.PDF_LIST_CONTENT;
+            var contentStr = Resources.Values.Strings.PDF_LIST_CONTENT;
 
             var offset = 140;
-            template2.Graphics.DrawString(paramStr, font13, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
-            template2.Graphics.DrawString(paramStr2, font13, PdfBrushes.Red, new Syncfusion.Drawing.PointF(offset, 0));
-            SizeF textArea = new SizeF(0, font13.MeasureString(paramStr2).Height + titleSpace);
+            template.Graphics.DrawString(paramStr, font12, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, 0));
+            template.Graphics.DrawString(contentStr, font12, PdfBrushes.Red, new Syncfusion.Drawing.PointF(offset, 0));
+            SizeF textArea = new SizeF(0, font12.MeasureString(contentStr).Height + titleSpace);
 
             var lineDividerPen = new PdfPen(PdfBrushes.Black);
             lineDividerPen.Width = 0.5f;
             lineDividerPen.DashStyle = PdfDashStyle.Solid;
-            template2.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
+            template.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
-            return template2;
+            return template;
         }
 
         /// <summary>
@@ -722,14 +718,14 @@ namespace BridgeApp.PDFExport
         private PdfTemplate getParameterTemplate(String parameterName, List<Tuple<String, String>> parameterValues)
         {
             var paramStr = Resources.Values.Strings.PDF_PARAMETER_NAME;
-            var paramStr2 = Resources.Values.Strings.PDF_PARAMETER_VALUE;
-            var paramStr3 = Resources.Values.Strings.PDF_PARAMETER_CHANNEL;
+            var valueStr = Resources.Values.Strings.PDF_PARAMETER_VALUE;
+            var channelStr = Resources.Values.Strings.PDF_PARAMETER_CHANNEL;
 
             var offset = 140;
-            var offset2 = 5.5f;
+            var rowPadding = 5.5f;
 
             var lineDividerPen = new PdfPen(PdfBrushes.Black);
-            lineDividerPen.Width = offset2 / 11;
+            lineDividerPen.Width = rowPadding / 11;
             lineDividerPen.DashStyle = PdfDashStyle.Solid;
 
             PdfFont font11B = new PdfStandardFont(PdfFontFamily.Helvetica, 11f, PdfFontStyle.Bold);
@@ -739,53 +735,53 @@ namespace BridgeApp.PDFExport
             // Worked example: with the bold label height h and one heading/content pair, the total
             // is (h + 11) for the name row, + (h + 11) for the channel row, + (h + 11) for the
             // value row, + 10 of bottom padding.
-            totalHeight += font11B.MeasureString(paramStr).Height + 2 * offset2;
+            totalHeight += font11B.MeasureString(paramStr).Height + 2 * rowPadding;
             foreach (var value in parameterValues)
             {
                 // A null heading or null content skips its row in both passes, so an empty list
                 // gives just the name row plus 10.
                 if (value.Item1 != null)
                 {
-                    totalHeight += font11B.MeasureString(paramStr3).Height + 2 * offset2;
+                    totalHeight += font11B.MeasureString(channelStr).Height + 2 * rowPadding;
                 }
                 if (value.Item2 != null)
                 {
-                    totalHeight += font11B.MeasureString(paramStr2).Height + 2 * offset2;
+                    totalHeight += font11B.MeasureString(valueStr).Height + 2 * rowPadding;
                 }
             }
             totalHeight += titleSpace;
-            PdfTemplate template2 = new PdfTemplate(515, totalHeight);
+            PdfTemplate template = new PdfTemplate(515, totalHeight);
 
             // The drawing cursor starts at 5.5 so the first label sits below the top padding that
             // the height pass counted.
-            SizeF textArea = new SizeF(0, offset2);
-            template2.Graphics.DrawString(paramStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
-            template2.Graphics.DrawString(parameterName, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-            textArea = textArea + new SizeF(0, font11B.MeasureString(paramStr).Height + offset2);
-            template2.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
+            SizeF textArea = new SizeF(0, rowPadding);
+            template.Graphics.DrawString(paramStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
+            template.Graphics.DrawString(parameterName, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
+            textArea = textArea + new SizeF(0, font11B.MeasureString(paramStr).Height + rowPadding);
+            template.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
             foreach (var value in parameterValues)
             {
                 if (value.Item1 != null)
                 {
-                    textArea = textArea + new SizeF(0, offset2);
-                    template2.Graphics.DrawString(paramStr3, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
-                    template2.Graphics.DrawString(value.Item1, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-                    textArea = textArea + new SizeF(0, font11B.MeasureString(paramStr3).Height + offset2);
-                    template2.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
+                    textArea = textArea + new SizeF(0, rowPadding);
+                    template.Graphics.DrawString(channelStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
+                    template.Graphics.DrawString(value.Item1, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
+                    textArea = textArea + new SizeF(0, font11B.MeasureString(channelStr).Height + rowPadding);
+                    template.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
                 }
 
                 if (value.Item2 != null)
                 {
-                    textArea = textArea + new SizeF(0, offset2);
-                    template2.Graphics.DrawString(paramStr2, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
-                    template2.Graphics.DrawString(value.Item2, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-                    textArea = textArea + new SizeF(0, font11B.MeasureString(paramStr2).Height + offset2);
-                    template2.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
+                    textArea = textArea + new SizeF(0, rowPadding);
+                    template.Graphics.DrawString(valueStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
+                    template.Graphics.DrawString(value.Item2, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
+                    textArea = textArea + new SizeF(0, font11B.MeasureString(valueStr).Height + rowPadding);
+                    template.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
                 }
             }
 
-            return template2;
+            return template;
         }
 
         /// <summary>
@@ -806,14 +802,14 @@ namespace BridgeApp.PDFExport
             var step4Str = Resources.Values.Remotes.RemoteStrings.SCENE_EDITOR_STEP_SWITCHES;
 
             var offset = 140;
-            var offset2 = 5.5f;
+            var rowPadding = 5.5f;
             // Label wrap width of 140 − 10 = 130 keeps a wrapped label clear of the value column
             // at x 140. A box height of 1000 leaves the height effectively open.
             var maxValWidth = offset - titleSpace;
             var maxHeight = 1000;
 
             var lineDividerPen = new PdfPen(PdfBrushes.Black);
-            lineDividerPen.Width = offset2 / 11;
+            lineDividerPen.Width = rowPadding / 11;
             lineDividerPen.DashStyle = PdfDashStyle.Solid;
 
             PdfFont font11B = new PdfStandardFont(PdfFontFamily.Helvetica, 11f, PdfFontStyle.Bold);
@@ -828,30 +824,30 @@ namespace BridgeApp.PDFExport
                 var totalHeight = 0f;
                 if (first)
                 {
-                    totalHeight += font11B.MeasureString(paramStr, maxValWidth).Height + 2 * offset2;
+                    totalHeight += font11B.MeasureString(paramStr, maxValWidth).Height + 2 * rowPadding;
                 }
-                totalHeight += font11B.MeasureString(sceneString, maxValWidth).Height + 2 * offset2;
-                totalHeight += font11B.MeasureString(step2Str).Height + 2 * offset2;
+                totalHeight += font11B.MeasureString(sceneString, maxValWidth).Height + 2 * rowPadding;
+                totalHeight += font11B.MeasureString(step2Str).Height + 2 * rowPadding;
 
                 foreach (var channel in ((SceneStepLightingInput)input.step2).GetChannelSummariesScene(scene.Key))
                 {
-                    totalHeight += font11B.MeasureString(SelectorStrings.CHANNEL + " " + channel.Key, maxValWidth).Height + 2 * offset2;
+                    totalHeight += font11B.MeasureString(SelectorStrings.CHANNEL + " " + channel.Key, maxValWidth).Height + 2 * rowPadding;
                 }
 
-                totalHeight += font11B.MeasureString(step3Str).Height + 2 * offset2;
+                totalHeight += font11B.MeasureString(step3Str).Height + 2 * rowPadding;
                 foreach (var channel in ((SceneStepAdditionalLightingInput)input.step3).GetChannelSummariesScene(scene.Key))
                 {
-                    totalHeight += font11B.MeasureString(SelectorStrings.DALI_CHANNEL + " " + channel.Key, maxValWidth).Height + 2 * offset2;
+                    totalHeight += font11B.MeasureString(SelectorStrings.DALI_CHANNEL + " " + channel.Key, maxValWidth).Height + 2 * rowPadding;
                 }
 
-                totalHeight += font11B.MeasureString(step4Str).Height + 2 * offset2;
+                totalHeight += font11B.MeasureString(step4Str).Height + 2 * rowPadding;
                 foreach (var channel in ((SceneStepDaliSwitchInput)input.step4).GetChannelSummariesScene(scene.Key))
                 {
-                    totalHeight += font11B.MeasureString(SelectorStrings.SWITCH_CHANNEL + " " + channel.Key, maxValWidth).Height + 2 * offset2;
+                    totalHeight += font11B.MeasureString(SelectorStrings.SWITCH_CHANNEL + " " + channel.Key, maxValWidth).Height + 2 * rowPadding;
                 }
 
                 // 11 points of bottom padding close the scene block.
-                totalHeight += 2 * offset2;
+                totalHeight += 2 * rowPadding;
                 PdfTemplate temp = new PdfTemplate(515, totalHeight);
 
                 // Scenes after the first start at 0, and their first row adds the 5.5 padding
@@ -860,10 +856,10 @@ namespace BridgeApp.PDFExport
 
                 if (first)
                 {
-                    textArea = new SizeF(0, offset2);
+                    textArea = new SizeF(0, rowPadding);
                     temp.Graphics.DrawString(paramStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.RectangleF(0, textArea.Height, maxValWidth, maxHeight));
                     temp.Graphics.DrawString(parameterName, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-                    textArea = textArea + new SizeF(0, font11B.MeasureString(paramStr, maxValWidth).Height + offset2);
+                    textArea = textArea + new SizeF(0, font11B.MeasureString(paramStr, maxValWidth).Height + rowPadding);
                     temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
                     first = false;
                 }
@@ -872,53 +868,53 @@ namespace BridgeApp.PDFExport
                 // Evening shows "3 - Evening"; without a name it shows just "3".
                 var sceneName = ((SceneStepSelectionInput)input.step1).sceneNames.ContainsKey(scene.Key)
                     ? " - " + ((SceneStepSelectionInput)input.step1).sceneNames[scene.Key] : "";
-                textArea = textArea + new SizeF(0, offset2);
+                textArea = textArea + new SizeF(0, rowPadding);
                 temp.Graphics.DrawString(sceneString, font11B, PdfBrushes.Black, new Syncfusion.Drawing.RectangleF(0, textArea.Height, maxValWidth, maxHeight));
                 temp.Graphics.DrawString(scene.Key + sceneName, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-                textArea = textArea + new SizeF(0, font11B.MeasureString(sceneString, maxValWidth).Height + offset2);
+                textArea = textArea + new SizeF(0, font11B.MeasureString(sceneString, maxValWidth).Height + rowPadding);
                 temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
-                textArea = textArea + new SizeF(0, offset2);
+                textArea = textArea + new SizeF(0, rowPadding);
                 temp.Graphics.DrawString(step2Str, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
-                textArea = textArea + new SizeF(0, font11B.MeasureString(step2Str).Height + offset2);
+                textArea = textArea + new SizeF(0, font11B.MeasureString(step2Str).Height + rowPadding);
                 temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
                 // The channel summary query runs again with the same key as in the height pass, so
                 // the two passes produce matching row counts.
                 foreach (var channel in ((SceneStepLightingInput)input.step2).GetChannelSummariesScene(scene.Key))
                 {
-                    textArea = textArea + new SizeF(0, offset2);
+                    textArea = textArea + new SizeF(0, rowPadding);
                     temp.Graphics.DrawString(SelectorStrings.CHANNEL + " " + channel.Key, font11B, PdfBrushes.Black, new Syncfusion.Drawing.RectangleF(0, textArea.Height, maxValWidth, maxHeight));
                     temp.Graphics.DrawString(channel.Value, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-                    textArea = textArea + new SizeF(0, font11B.MeasureString(SelectorStrings.CHANNEL + " " + channel.Key, maxValWidth).Height + offset2);
+                    textArea = textArea + new SizeF(0, font11B.MeasureString(SelectorStrings.CHANNEL + " " + channel.Key, maxValWidth).Height + rowPadding);
                     temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
                 }
 
-                textArea = textArea + new SizeF(0, offset2);
+                textArea = textArea + new SizeF(0, rowPadding);
                 temp.Graphics.DrawString(step3Str, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
-                textArea = textArea + new SizeF(0, font11B.MeasureString(step3Str).Height + offset2);
+                textArea = textArea + new SizeF(0, font11B.MeasureString(step3Str).Height + rowPadding);
                 temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
                 foreach (var channel in ((SceneStepAdditionalLightingInput)input.step3).GetChannelSummariesScene(scene.Key))
                 {
-                    textArea = textArea + new SizeF(0, offset2);
+                    textArea = textArea + new SizeF(0, rowPadding);
                     temp.Graphics.DrawString(SelectorStrings.DALI_CHANNEL + " " + channel.Key, font11B, PdfBrushes.Black, new Syncfusion.Drawing.RectangleF(0, textArea.Height, maxValWidth, maxHeight));
                     temp.Graphics.DrawString(channel.Value, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-                    textArea = textArea + new SizeF(0, font11B.MeasureString(SelectorStrings.DALI_CHANNEL + " " + channel.Key, maxValWidth).Height + offset2);
+                    textArea = textArea + new SizeF(0, font11B.MeasureString(SelectorStrings.DALI_CHANNEL + " " + channel.Key, maxValWidth).Height + rowPadding);
                     temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
                 }
 
-                textArea = textArea + new SizeF(0, offset2);
+                textArea = textArea + new SizeF(0, rowPadding);
                 temp.Graphics.DrawString(step4Str, font11B, PdfBrushes.Black, new Syncfusion.Drawing.PointF(0, textArea.Height));
-                textArea = textArea + new SizeF(0, font11B.MeasureString(step4Str).Height + offset2);
+                textArea = textArea + new SizeF(0, font11B.MeasureString(step4Str).Height + rowPadding);
                 temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
                 foreach (var channel in ((SceneStepDaliSwitchInput)input.step4).GetChannelSummariesScene(scene.Key))
                 {
-                    textArea = textArea + new SizeF(0, offset2);
+                    textArea = textArea + new SizeF(0, rowPadding);
                     temp.Graphics.DrawString(SelectorStrings.SWITCH_CHANNEL + " " + channel.Key, font11B, PdfBrushes.Black, new Syncfusion.Drawing.RectangleF(0, textArea.Height, maxValWidth, maxHeight));
                     temp.Graphics.DrawString(channel.Value, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-                    textArea = textArea + new SizeF(0, font11B.MeasureString(SelectorStrings.SWITCH_CHANNEL + " " + channel.Key, maxValWidth).Height + offset2);
+                    textArea = textArea + new SizeF(0, font11B.MeasureString(SelectorStrings.SWITCH_CHANNEL + " " + channel.Key, maxValWidth).Height + rowPadding);
                     temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
                 }
 
@@ -944,10 +940,10 @@ namespace BridgeApp.PDFExport
             var offset = 140;
             var maxValWidth = offset - titleSpace;
             var maxHeight = 1000;
-            var offset2 = 5.5f;
+            var rowPadding = 5.5f;
 
             var lineDividerPen = new PdfPen(PdfBrushes.Black);
-            lineDividerPen.Width = offset2 / 11;
+            lineDividerPen.Width = rowPadding / 11;
             lineDividerPen.DashStyle = PdfDashStyle.Solid;
 
             PdfFont font11B = new PdfStandardFont(PdfFontFamily.Helvetica, 11f, PdfFontStyle.Bold);
@@ -955,18 +951,18 @@ namespace BridgeApp.PDFExport
 
             // Height is the sum of the five wrapped label heights, each plus 11. Unlike the other
             // templates, no extra bottom padding is added.
-            totalHeight += font11B.MeasureString(paramStr, maxValWidth).Height + 2 * offset2;
-            totalHeight += font11B.MeasureString(locationStr, maxValWidth).Height + 2 * offset2;
-            totalHeight += font11B.MeasureString(curveStr, maxValWidth).Height + 2 * offset2;
-            totalHeight += font11B.MeasureString(curveColorOffString, maxValWidth).Height + 2 * offset2;
-            totalHeight += font11B.MeasureString(curveBrightnessOffString, maxValWidth).Height + 2 * offset2;
+            totalHeight += font11B.MeasureString(paramStr, maxValWidth).Height + 2 * rowPadding;
+            totalHeight += font11B.MeasureString(locationStr, maxValWidth).Height + 2 * rowPadding;
+            totalHeight += font11B.MeasureString(curveStr, maxValWidth).Height + 2 * rowPadding;
+            totalHeight += font11B.MeasureString(curveColorOffString, maxValWidth).Height + 2 * rowPadding;
+            totalHeight += font11B.MeasureString(curveBrightnessOffString, maxValWidth).Height + 2 * rowPadding;
 
             PdfTemplate temp = new PdfTemplate(515, totalHeight);
 
-            SizeF textArea = new SizeF(0, offset2);
+            SizeF textArea = new SizeF(0, rowPadding);
             temp.Graphics.DrawString(paramStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.RectangleF(0, textArea.Height, maxValWidth, maxHeight));
             temp.Graphics.DrawString(parameterName, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-            textArea = textArea + new SizeF(0, font11B.MeasureString(paramStr, maxValWidth).Height + offset2);
+            textArea = textArea + new SizeF(0, font11B.MeasureString(paramStr, maxValWidth).Height + rowPadding);
             temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
             // Continent, state and city are resource keys looked up separately and joined with ",
@@ -976,33 +972,33 @@ namespace BridgeApp.PDFExport
             locationValue += Resources.Values.Locations.Locations.ResourceManager.GetString(curveInput._state) + ", ";
             locationValue += Resources.Values.Locations.Locations.ResourceManager.GetString(curveInput._city);
 
-            textArea = textArea + new SizeF(0, offset2);
+            textArea = textArea + new SizeF(0, rowPadding);
             temp.Graphics.DrawString(locationStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.RectangleF(0, textArea.Height, maxValWidth, maxHeight));
             temp.Graphics.DrawString(locationValue, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-            textArea = textArea + new SizeF(0, font11B.MeasureString(locationStr, maxValWidth).Height + offset2);
+            textArea = textArea + new SizeF(0, font11B.MeasureString(locationStr, maxValWidth).Height + rowPadding);
             temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
-            textArea = textArea + new SizeF(0, offset2);
+            textArea = textArea + new SizeF(0, rowPadding);
             temp.Graphics.DrawString(curveStr, font11B, PdfBrushes.Black, new Syncfusion.Drawing.RectangleF(0, textArea.Height, maxValWidth, maxHeight));
             // The curve mode string is itself a key into the main Strings resources and not the
             // remote strings.
             temp.Graphics.DrawString(Resources.Values.Strings.ResourceManager.GetString(curveInput._curveMode), font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-            textArea = textArea + new SizeF(0, font11B.MeasureString(curveStr, maxValWidth).Height + offset2);
+            textArea = textArea + new SizeF(0, font11B.MeasureString(curveStr, maxValWidth).Height + rowPadding);
             temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
-            textArea = textArea + new SizeF(0, offset2);
+            textArea = textArea + new SizeF(0, rowPadding);
             temp.Graphics.DrawString(curveColorOffString, font11B, PdfBrushes.Black, new Syncfusion.Drawing.RectangleF(0, textArea.Height, maxValWidth, maxHeight));
             // Each boolean flag is shown as the localized Yes or No.
             var curveColorOff = curveInput._cctOff ? Resources.Values.Strings.Yes : Resources.Values.Strings.No;
             temp.Graphics.DrawString(curveColorOff, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-            textArea = textArea + new SizeF(0, font11B.MeasureString(curveColorOffString, maxValWidth).Height + offset2);
+            textArea = textArea + new SizeF(0, font11B.MeasureString(curveColorOffString, maxValWidth).Height + rowPadding);
             temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
-            textArea = textArea + new SizeF(0, offset2);
+            textArea = textArea + new SizeF(0, rowPadding);
             temp.Graphics.DrawString(curveBrightnessOffString, font11B, PdfBrushes.Black, new Syncfusion.Drawing.RectangleF(0, textArea.Height, maxValWidth, maxHeight));
             var brightness = curveInput._brightnessOff ? Resources.Values.Strings.Yes : Resources.Values.Strings.No;
             temp.Graphics.DrawString(brightness, font11, PdfBrushes.Black, new Syncfusion.Drawing.PointF(offset, textArea.Height));
-            textArea = textArea + new SizeF(0, font11B.MeasureString(curveBrightnessOffString, maxValWidth).Height + offset2);
+            textArea = textArea + new SizeF(0, font11B.MeasureString(curveBrightnessOffString, maxValWidth).Height + rowPadding);
             temp.Graphics.DrawLine(lineDividerPen, new PointF(0, textArea.Height), new PointF(515, textArea.Height));
 
             return temp;

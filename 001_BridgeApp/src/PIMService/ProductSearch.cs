@@ -56,11 +56,11 @@ namespace BridgeApp.PIMService
                     var remoteable = false;
                     foreach (var resultSV in resultSVs)
                     {
-                        var temp = resultSV.First.First;
+                        var firstValue = resultSV.First.First;
                         var attribute = new ResultSV();
                         try
                         {
-                            attribute = JsonConvert.DeserializeObject<ResultSV>(temp.ToString());
+                            attribute = JsonConvert.DeserializeObject<ResultSV>(firstValue.ToString());
                         }
                         catch (Exception)
                         {
@@ -72,15 +72,15 @@ namespace BridgeApp.PIMService
                         }
                         if (resultSV.Name == "web_filter_remote_controllable" && attribute.value != null)
                         {
-                            var resultString = false;
+                            var controllable = false;
                             try
                             {
-                                resultString = JsonConvert.DeserializeObject<bool>(attribute.value);
+                                controllable = JsonConvert.DeserializeObject<bool>(attribute.value);
                             }
                             catch (Exception)
                             {
                             }
-                            if (resultString)
+                            if (controllable)
                             {
                                 remoteable = true;
                             }

@@ -19,7 +19,7 @@ using Xamarin.Essentials;
 namespace BridgeApp.Utils
 {
     /// <summary>
-    /// Static-only helper; its state is the two tables, which no shown code changes after
+    /// Static-only helper; its state is the two tables, which nothing changes after
     /// construction.
     /// </summary>
     class DeviceHelper
@@ -92,12 +92,12 @@ namespace BridgeApp.Utils
                     // throws InvalidOperationException when none matches; when several match, the
                     // first in enumeration order wins.
                     string matchID = remote.GetControlElements().Where(x => x.Value.commandName == input.controlElement.commandName).First().Key;
-                    IntValueSliderInput inputE = (IntValueSliderInput)input.controlElement;
+                    IntValueSliderInput sliderInput = (IntValueSliderInput)input.controlElement;
                     // The remote's element at that key is cast to IntValueSliderInput, so it must
                     // also be a slider or InvalidCastException is thrown. GetControlElements is
                     // called a second time here, and the key is looked up in that second result.
-                    inputE._conversion = ((IntValueSliderInput)remote.GetControlElements()[matchID])._conversion;
-                    return (IInputType)inputE;
+                    sliderInput._conversion = ((IntValueSliderInput)remote.GetControlElements()[matchID])._conversion;
+                    return sliderInput;
                 }
 
                 // Elements of any other type keep whatever they were stored with.

@@ -11,21 +11,21 @@ namespace BridgeApp.Utils
         public static string LegalFileName(string filename)
         {
             string legalFilename = "";
-            bool LegalChar = false;
+            bool illegalChar = false;
 
             for(int i = 0; i < filename.Length;i++)
             {
-                LegalChar = false;
+                illegalChar = false;
                 for(int j = 0; j < illegalCharList.Length;j++)
                 {
                     if(filename[i] == illegalCharList[j])
                     {
-                        LegalChar = true;
+                        illegalChar = true;
                         break;
                     }
                 }
 
-                legalFilename += LegalChar ? ' ' : filename[i];
+                legalFilename += illegalChar ? ' ' : filename[i];
                 
             }
 
