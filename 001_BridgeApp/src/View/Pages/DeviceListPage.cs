@@ -237,7 +237,7 @@ namespace BridgeApp.View.Pages
         {
             long id = (cell as ViewCell)?.BindingContext is Device device
                 ? device.id
-                : -1;
+                : BaseModel.NOID;
             string name = (cell as ViewCell)?.BindingContext is Device deviceCell
                 ? deviceCell.name
                 : string.Empty;
@@ -281,7 +281,7 @@ namespace BridgeApp.View.Pages
         {
             long id = (cell as ViewCell)?.BindingContext is Device device
                 ? device.id
-                : -1;
+                : BaseModel.NOID;
             if (id < 0 || PopupNavigation.Instance.PopupStack.Count > 0)
             {
                 return;

@@ -211,7 +211,7 @@ namespace BridgeApp.View.Pages
         
         private async void OnProjectSelected(object cell)
         {
-            var id = (cell as ViewCell)?.BindingContext is Project project ? project.id : -1; // null check
+            var id = (cell as ViewCell)?.BindingContext is Project project ? project.id : BaseModel.NOID; // null check
             if (id < 0 || PopupNavigation.Instance.PopupStack.Count > 0)
                 return;
             var storedProject = await connector.Connection.GetAsync<Project>(id);
@@ -223,7 +223,7 @@ namespace BridgeApp.View.Pages
         
         private void OnDeleteProject(object cell)
         {
-            var id = (cell as ViewCell)?.BindingContext is Project project ? project.id : -1; // null check
+            var id = (cell as ViewCell)?.BindingContext is Project project ? project.id : BaseModel.NOID; // null check
             var name = (cell as ViewCell)?.BindingContext is Project p ? p.name : string.Empty; // null check
             if (id < 0 || PopupNavigation.Instance.PopupStack.Count > 0)
                 return;
